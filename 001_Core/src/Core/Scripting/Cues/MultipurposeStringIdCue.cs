@@ -1,0 +1,10 @@
+using System;
+
+namespace VALVATOR.Scripting
+{
+    [Serializable]
+    public class MultipurposeStringIdCue
+    {
+        public string id;
+    }
+}

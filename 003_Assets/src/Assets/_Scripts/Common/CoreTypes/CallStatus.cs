@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace VALVATOR.CoreTypes
+{
+	public enum CallStatus
+	{
+		None,
+		OutgoingCall,
+		IncomingCall,
+		CallInProgress
+	}
+}

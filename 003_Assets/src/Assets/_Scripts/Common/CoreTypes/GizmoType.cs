@@ -1,0 +1,13 @@
+namespace VALVATOR.CoreTypes
+{
+	public enum GizmoType
+	{
+		SliderA,
+		SliderB,
+		SliderC,
+		FlipSwitchA,
+		FlipSwitchB,
+		ButtonA,
+		ButtonB
+	}
+}

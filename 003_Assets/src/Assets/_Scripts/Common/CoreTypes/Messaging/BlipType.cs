@@ -1,0 +1,9 @@
+namespace VALVATOR.CoreTypes.Messaging
+{
+	public enum BlipType
+	{
+		FlightDirector,
+		NavigationAndSensors,
+		Weapons
+	}
+}

@@ -1,0 +1,10 @@
+namespace VALVATOR.CoreTypes
+{
+	public enum ShieldRegion
+	{
+		Front,
+		Back,
+		Left,
+		Right
+	}
+}

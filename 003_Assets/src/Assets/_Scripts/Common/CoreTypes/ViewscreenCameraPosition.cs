@@ -1,0 +1,8 @@
+namespace VALVATOR.CoreTypes
+{
+	public enum ViewscreenCameraPosition
+	{
+		FirstPerson,
+		ThirdPerson
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace VALVATOR.Audio
+{
+    [Serializable]
+    public class SetMusicAlbumCue
+    {
+        public string Album = "";   
+    }
+}

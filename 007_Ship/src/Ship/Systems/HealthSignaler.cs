@@ -1,0 +1,13 @@
+using VALVATOR.CoreTypes.Messaging;
+using deVoid.Utils;
+
+namespace VALVATOR.Ship.Systems
+{
+    public class HealthSignaler : SystemSignalerBase
+    {
+        protected override float MaxValue => 100f;
+
+        protected override ASignal<int, string, float> TargetSignal =>
+            Signals.Get<SystemHealthPercentChangedSignal>();
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALVATOR.Ship.CrewStations.Communications
+{
+    public class CommunicationsModuleController : CrewStationModuleController
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using VALVATOR.Ship.Shared;
+
+
+namespace VALVATOR.Ship.CrewStations.Navigation
+{
+    public class NavigationSensors : CrewSensorsSensorsBase
+    {
+
+    }
+}
