@@ -1,0 +1,17 @@
+// Stand-in for Mirror's connections: the host's local client is the one connection, with connectionId 0.
+namespace Mirror
+{
+    public abstract class NetworkConnection { }
+
+    public class NetworkConnectionToClient : NetworkConnection
+    {
+        public readonly int connectionId;
+
+        public NetworkConnectionToClient(int networkConnectionId)
+        {
+            connectionId = networkConnectionId;
+        }
+
+        public override string ToString() => $"connection({connectionId})";
+    }
+}
