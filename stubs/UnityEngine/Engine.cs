@@ -133,7 +133,34 @@ namespace UnityEngine
             Time.Reset();
             PlayerPrefs.DeleteAll();
             Random.Reset();
+            Input.mousePosition = Vector3.zero;
+            Input.mouseScrollDelta = Vector2.zero;
             OnReset?.Invoke();
+        }
+
+        /// <summary>Runs the static [RuntimeInitializeOnLoadMethod] methods (load type AfterSceneLoad) of the given
+        /// assemblies, as Unity does once the first scene has loaded.</summary>
+        public static void RunAfterSceneLoad(params System.Reflection.Assembly[] assemblies)
+        {
+            Attach();
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            foreach (var method in assemblies.SelectMany(a => a.GetTypes()).SelectMany(t => t.GetMethods(flags)))
+            {
+                var attribute = (RuntimeInitializeOnLoadMethodAttribute)Attribute.GetCustomAttribute(method, typeof(RuntimeInitializeOnLoadMethodAttribute));
+                if (attribute == null || attribute.loadType != RuntimeInitializeLoadType.AfterSceneLoad || method.GetParameters().Length != 0)
+                {
+                    continue;
+                }
+                try
+                {
+                    method.Invoke(null, null);
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                }
+            }
+            Pump();
         }
 
         /// <summary>Runs the continuations posted to the main thread.</summary>
@@ -199,6 +226,7 @@ namespace UnityEngine
                 Pump();
                 GameObject.RunMessage(MonoBehaviour.Message.LateUpdate);
                 Pump();
+                Input.mouseScrollDelta = Vector2.zero;
             }
             finally
             {

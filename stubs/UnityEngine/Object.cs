@@ -361,7 +361,7 @@ namespace UnityEngine
             }
             var component = (Component)Activator.CreateInstance(componentType, true);
             component.Attach(this);
-            Serialization.FillNullSerializedFields(component);
+            Serializer.FillNullSerializedFields(component);
             Components.Add(component);
             if (component is MonoBehaviour mb && activeInHierarchy)
             {

@@ -14,7 +14,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeReference : Attribute { }
 
-    internal static class Serialization
+    internal static class Serializer
     {
         private const int MaxDepth = 7;
         private static readonly Dictionary<Type, FieldInfo[]> FieldCache = new Dictionary<Type, FieldInfo[]>();
@@ -28,22 +28,24 @@ namespace UnityEngine
                     return cached;
                 }
                 var fields = new List<FieldInfo>();
-                for (var t = type; t != null && t != typeof(object) && t.Assembly != typeof(Serialization).Assembly; t = t.BaseType)
+                // The stand-ins' own types (engine, UI, audio) serialize only the fields they mark [SerializeField].
+                for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 {
+                    bool standIn = t.Assembly == typeof(Serializer).Assembly;
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute)))
                         {
                             continue;
                         }
-                        if (f.IsPublic || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference)))
+                        if ((f.IsPublic && !standIn) || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference)))
                         {
                             fields.Add(f);
                         }
                     }
                 }
                 // Auto-properties marked [field: SerializeField] keep their backing field.
-                for (var t = type; t != null && t != typeof(object) && t.Assembly != typeof(Serialization).Assembly; t = t.BaseType)
+                for (var t = type; t != null && t != typeof(object) && t.Assembly != typeof(Serializer).Assembly; t = t.BaseType)
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
@@ -178,7 +180,7 @@ namespace UnityEngine
 
     internal static class Cloner
     {
-        internal static object CopyPlain(Object original) => Serialization.CopyPlain(original);
+        internal static object CopyPlain(Object original) => Serializer.CopyPlain(original);
 
         internal static GameObject CloneHierarchy(GameObject source, Transform parent, bool worldSpace, out Dictionary<Object, Object> map)
         {
@@ -192,8 +194,8 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                Serialization.CopySerializedFields(from, to, map);
-                Serialization.FillNullSerializedFields(to);
+                Serializer.CopySerializedFields(from, to, map);
+                Serializer.FillNullSerializedFields(to);
             }
             if (parent != null)
             {
