@@ -1,0 +1,9 @@
+using System;
+
+namespace VALVATOR.Scripting.Cues
+{
+    [Serializable]
+    public class VoidDataObject
+    {
+    }
+}
