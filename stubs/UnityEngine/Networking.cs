@@ -11,34 +11,7 @@ namespace UnityEngine
     {
         public bool isDone { get; private set; }
 
-        public float progress => isDone ? 1f : 0f;
-
-        /// <summary>Raised once when the operation finishes (at once for a handler added after that).</summary>
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    _completed += value;
-                }
-            }
-            remove => _completed -= value;
-        }
-
-        private Action<AsyncOperation> _completed;
-
-        internal void Complete()
-        {
-            isDone = true;
-            var handlers = _completed;
-            _completed = null;
-            handlers?.Invoke(this);
-        }
+        internal void Complete() => isDone = true;
     }
 }
 
@@ -63,8 +36,8 @@ namespace UnityEngine.Networking
             this.downloadHandler = downloadHandler;
         }
 
-        public string url { get; set; }
-        public DownloadHandler downloadHandler { get; set; }
+        public string url { get; }
+        public DownloadHandler downloadHandler { get; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public bool isDone => _operation != null && _operation.isDone;

@@ -111,13 +111,10 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
     }
 
-    /// <summary>A camera's projection: perspective (fieldOfView) or orthographic (orthographicSize) over a screen of
-    /// pixelWidth x pixelHeight (host-settable here; 1920 x 1080 by default).</summary>
+    /// <summary>A perspective camera over a screen of pixelWidth x pixelHeight (host-settable here; 1920 x 1080 by default).</summary>
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public int pixelWidth { get; set; } = 1920;
         public int pixelHeight { get; set; } = 1080;
 
@@ -127,14 +124,8 @@ namespace UnityEngine
             float aspect = pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
             float nx = pixelWidth > 0 ? 2f * screenPoint.x / pixelWidth - 1f : 0f;
             float ny = pixelHeight > 0 ? 2f * screenPoint.y / pixelHeight - 1f : 0f;
-            var rotation = transform.rotation;
-            if (orthographic)
-            {
-                var offset = new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, 0f);
-                return (transform.position + rotation * offset, rotation * Vector3.forward);
-            }
             float tanHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            return (transform.position, (rotation * new Vector3(nx * tanHalf * aspect, ny * tanHalf, 1f)).normalized);
+            return (transform.position, (transform.rotation * new Vector3(nx * tanHalf * aspect, ny * tanHalf, 1f)).normalized);
         }
     }
 
