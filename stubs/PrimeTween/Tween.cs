@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Numerics;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -62,8 +63,8 @@ namespace PrimeTween
             }
         }
 
-        /// <summary>An await returns when the tween completes or is stopped.</summary>
-        public TaskAwaiter GetAwaiter() => (_runner?.Done.Task ?? Task.CompletedTask).GetAwaiter();
+        /// <summary>An await returns (on the main thread) when the tween completes or is stopped.</summary>
+        public Awaiter GetAwaiter() => new Awaiter(_runner?.Done.Task ?? Task.CompletedTask);
 
         private static Tween Start(float duration, UnityEngine.Object target, Action<float> onProgress)
         {
@@ -113,7 +114,7 @@ namespace PrimeTween
 
         private sealed class Runner
         {
-            internal readonly TaskCompletionSource Done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            internal readonly TaskCompletionSource Done = new TaskCompletionSource();
             internal float StartTime;
             internal float Duration;
             internal UnityEngine.Object Target;
@@ -124,6 +125,27 @@ namespace PrimeTween
             {
                 Running.Remove(this);
                 Done.TrySetResult();
+            }
+        }
+
+        public readonly struct Awaiter : ICriticalNotifyCompletion
+        {
+            private readonly Task _done;
+
+            internal Awaiter(Task done) => _done = done;
+
+            public bool IsCompleted => _done.IsCompleted;
+
+            public void GetResult()
+            {
+            }
+
+            public void OnCompleted(Action continuation) => UnsafeOnCompleted(continuation);
+
+            public void UnsafeOnCompleted(Action continuation)
+            {
+                // Posted from the thread that completes the task, at once (a ConfigureAwait(false) continuation would hop to the pool).
+                _done.ContinueWith(_ => Engine.Post(continuation), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
             }
         }
     }

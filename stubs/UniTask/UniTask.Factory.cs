@@ -45,31 +45,42 @@ namespace Cysharp.Threading.Tasks
 
         public static async UniTask<(T1, T2, T3)> WhenAll<T1, T2, T3>(UniTask<T1> task1, UniTask<T2> task2, UniTask<T3> task3)
         {
-            await Task.WhenAll(task1.AsTask(), task2.AsTask(), task3.AsTask());
+            await new UniTask(Task.WhenAll(task1.AsTask(), task2.AsTask(), task3.AsTask()));
             return (await task1, await task2, await task3);
         }
 
         /// <summary>Runs the function on the thread pool; each frame waits for it, so engine time does not run ahead of
-        /// the work. The await resumes on the awaiting thread's context (the main thread): the files pass configureAwait true.</summary>
+        /// the work, and its result returns to the main thread in the next frame (the files pass configureAwait true).</summary>
         public static UniTask<T> RunOnThreadPool<T>(Func<T> func, bool configureAwait = true)
         {
-            var task = Task.Run(func);
-            Engine.TrackBackground(task);
-            return new UniTask<T>(task);
+            var source = new TaskCompletionSource<T>();
+            Engine.TrackBackground(Task.Run(() =>
+            {
+                try
+                {
+                    T result = func();
+                    Engine.Post(() => source.SetResult(result));
+                }
+                catch (Exception e)
+                {
+                    Engine.Post(() => source.SetException(e));
+                }
+            }));
+            return new UniTask<T>(source.Task);
         }
 
         public static SwitchToMainThreadAwaitable SwitchToMainThread() => default;
 
         public static void Void(Func<UniTaskVoid> asyncAction) => asyncAction().Forget();
 
-        /// <summary>A wait that a timer completes; a cancellation ends it at once with OperationCanceledException at the await.</summary>
+        /// <summary>A wait that a timer completes; a cancellation ends it at once, throwing OperationCanceledException at the await.</summary>
         private static UniTask Wait(Action<Action> schedule, CancellationToken cancellationToken)
         {
             if (cancellationToken.IsCancellationRequested)
             {
                 return new UniTask(Task.FromCanceled(cancellationToken));
             }
-            var source = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            var source = new TaskCompletionSource();
             var registration = cancellationToken.Register(() => source.TrySetCanceled(cancellationToken));
             schedule(() =>
             {

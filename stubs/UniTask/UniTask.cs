@@ -1,7 +1,8 @@
 // Stand-in for Cysharp UniTask's task types (UniTask, UniTask<T>, UniTaskVoid) and their async method
-// builders, built on Task: an await resumes on the main thread through the engine's SynchronizationContext.
+// builders, built on Task: an await resumes on the main thread through the engine's main-thread queue.
 using System;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -17,7 +18,7 @@ namespace Cysharp.Threading.Tasks
         /// <summary>The underlying Task (a default UniTask is a completed one).</summary>
         public Task AsTask() => _task ?? Task.CompletedTask;
 
-        public TaskAwaiter GetAwaiter() => AsTask().GetAwaiter();
+        public Awaiter GetAwaiter() => new Awaiter(AsTask());
 
         /// <summary>Runs without awaiting; an exception is logged (a cancellation is not, as UniTask does).</summary>
         public void Forget() => Report(AsTask());
@@ -26,7 +27,7 @@ namespace Cysharp.Threading.Tasks
         {
             if (!task.IsCompleted)
             {
-                task.GetAwaiter().OnCompleted(() => Report(task));
+                new Awaiter(task).OnCompleted(() => Report(task));
             }
             else if (task.IsFaulted)
             {
@@ -41,6 +42,26 @@ namespace Cysharp.Threading.Tasks
                 Debug.LogException(exception);
             }
         }
+
+        /// <summary>Resumes the awaiting method on the main thread (through Engine.Post), whichever thread completes the task.</summary>
+        public readonly struct Awaiter : ICriticalNotifyCompletion
+        {
+            private readonly Task _task;
+
+            internal Awaiter(Task task) => _task = task;
+
+            public bool IsCompleted => _task.IsCompleted;
+
+            public void GetResult() => _task.GetAwaiter().GetResult();
+
+            public void OnCompleted(Action continuation) => UnsafeOnCompleted(continuation);
+
+            public void UnsafeOnCompleted(Action continuation)
+            {
+                // Posted from the thread that completes the task, at once (a ConfigureAwait(false) continuation would hop to the pool).
+                _task.ContinueWith(_ => Engine.Post(continuation), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+            }
+        }
     }
 
     [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder<>))]
@@ -53,7 +74,27 @@ namespace Cysharp.Threading.Tasks
         /// <summary>The underlying Task (a default UniTask&lt;T&gt; is a completed one holding default(T)).</summary>
         public Task<T> AsTask() => _task ?? Task.FromResult(default(T));
 
-        public TaskAwaiter<T> GetAwaiter() => AsTask().GetAwaiter();
+        public Awaiter GetAwaiter() => new Awaiter(AsTask());
+
+        /// <summary>Resumes the awaiting method on the main thread (through Engine.Post), whichever thread completes the task.</summary>
+        public readonly struct Awaiter : ICriticalNotifyCompletion
+        {
+            private readonly Task<T> _task;
+
+            internal Awaiter(Task<T> task) => _task = task;
+
+            public bool IsCompleted => _task.IsCompleted;
+
+            public T GetResult() => _task.GetAwaiter().GetResult();
+
+            public void OnCompleted(Action continuation) => UnsafeOnCompleted(continuation);
+
+            public void UnsafeOnCompleted(Action continuation)
+            {
+                // Posted from the thread that completes the task, at once (a ConfigureAwait(false) continuation would hop to the pool).
+                _task.ContinueWith(_ => Engine.Post(continuation), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+            }
+        }
     }
 
     /// <summary>The return type of a fire-and-forget async method: an exception it throws is logged.</summary>
