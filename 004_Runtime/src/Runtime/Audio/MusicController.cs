@@ -143,7 +143,7 @@ namespace VALVATOR.Audio
     
             // Determine which source is actually playing after the cross-fade
             var playingSource = _audioSourceAPlaying ? audioSourceA : audioSourceB;
-            float songLength = Mathf.Max(0, playingSource.clip.length - CrossFadeDuration);
+            float songLength = Mathf.Max(0, (playingSource.clip != null ? playingSource.clip.length : 0f) - CrossFadeDuration);
 
             try
             {

@@ -53,7 +53,7 @@ namespace VALVATOR.Audio
             {
                 if (!string.IsNullOrEmpty(cue.Album))
                 {
-                    Networkalbum = cue.Album;
+                    album = cue.Album;
                 }
             }
             else

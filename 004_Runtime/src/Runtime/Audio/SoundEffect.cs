@@ -30,7 +30,7 @@ namespace VALVATOR.Audio
             // Insert spaces before uppercase letters that are not at the start.
             for (int i = 0; i < id.Length; i++)
             {
-                if (char.IsUpper(id[i]) && i > 0)
+                if (char.IsUpper(id[i]) && i > 0 && id[i - 1] != ' ')
                 {
                     id = id.Insert(i, " ");
                     i++;

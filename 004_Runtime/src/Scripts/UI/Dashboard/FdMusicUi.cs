@@ -11,6 +11,6 @@ namespace VALVATOR.FlightDirector.UI.Dashboard
         protected override string ClassName => nameof(FdMusicUi);
         protected override string TargetCueType => "Audio.SetMusicAlbum";
         protected override ASignal<int, string> TargetSignal => Signals.Get<MusicAlbumChangedSignal>();
-        protected override object DataObject => new ItemValueObject<string>(SelectedItem);
+        protected override object DataObject => new SetMusicAlbumCue { Album = SelectedItem };
     }
 }

@@ -197,7 +197,7 @@ namespace VALVATOR.FlightDirector.UI.Dashboard
             }
 
             _highlightTargetOnViewscreen = newValue;
-            highlightOnViewscreenToggle.isOn = _highlightTargetOnViewscreen;
+            highlightOnViewscreenToggle.SetIsOnWithoutNotify(_highlightTargetOnViewscreen);
         }
 
         private void OnMaxSensorRangeChanged(int targetObjectId, float newValue)

@@ -65,7 +65,7 @@ namespace VALVATOR.FlightDirector.UI.Dashboard
             base.SetShields(newState, fastForward);
 
             // Main-shield enabled state drives this UI's toggle and equalize button.
-            shieldToggle.isOn = newState;
+            shieldToggle.SetIsOnWithoutNotify(newState);
             equalizeButton.gameObject.SetActive(newState);
         }
 

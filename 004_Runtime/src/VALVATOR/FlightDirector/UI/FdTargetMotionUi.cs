@@ -151,9 +151,9 @@ namespace VALVATOR.FlightDirector.UI
 				speedControlsContainer.SetActive(true);
 				_pauseUiNotificationCueExecution = true;
 				meanderToggle.isOn = motionState.CurrentMotionState == CharacterMotionStateEnum.Meander;
-				holdPositionToggle.isOn = motionState.CurrentMotionState == CharacterMotionStateEnum.Holding;
+				holdPositionToggle.isOn = motionState.CurrentMotionState == CharacterMotionStateEnum.HoldPosition;
 				followToggle.isOn = motionState.CurrentMotionState == CharacterMotionStateEnum.Follow || motionState.CurrentMotionState == CharacterMotionStateEnum.Protect;
-				combatMotionToggle.isOn = motionState.CurrentMotionState == CharacterMotionStateEnum.Attack;
+				combatMotionToggle.isOn = motionState.CurrentMotionState == CharacterMotionStateEnum.AttackMotion;
 
 				if (motionState.CurrentMotionState == CharacterMotionStateEnum.GoToPoint || motionState.CurrentMotionState == CharacterMotionStateEnum.TakeCover || motionState.CurrentMotionState == CharacterMotionStateEnum.AutoNav)
 				{
@@ -215,9 +215,9 @@ namespace VALVATOR.FlightDirector.UI
 				if (commonMotionState.HasValue)
 				{
 					meanderToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.Meander;
-					holdPositionToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.Holding;
+					holdPositionToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.HoldPosition;
 					followToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.Follow || commonMotionState.Value == CharacterMotionStateEnum.Protect;
-					combatMotionToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.Attack;
+					combatMotionToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.AttackMotion;
 				}
 			}
 			
@@ -296,7 +296,7 @@ namespace VALVATOR.FlightDirector.UI
 			{
 				if (entity?.NpcMotionState?.CanMove == true)
 				{
-					Cue.CreateAndExecute("Character.SetMotionState", new { motionState = CharacterMotionStateEnum.Meander }, entity.Id);
+					Cue.CreateAndExecute("Character.SetMotionState", new { state = CharacterMotionStateEnum.Meander }, entity.Id);
 				}
 			}
 		}
@@ -317,7 +317,7 @@ namespace VALVATOR.FlightDirector.UI
 			{
 				if (entity?.NpcMotionState?.CanMove == true)
 				{
-					Cue.CreateAndExecute("Character.SetMotionState", new { motionState = CharacterMotionStateEnum.Holding }, entity.Id);
+					Cue.CreateAndExecute("Character.SetMotionState", new { state = CharacterMotionStateEnum.HoldPosition }, entity.Id);
 				}
 			}
 		}
@@ -395,7 +395,7 @@ namespace VALVATOR.FlightDirector.UI
 			{
 				if (entity?.NpcMotionState?.CanMove == true)
 				{
-					Cue.CreateAndExecute("Character.SetMotionState", new { motionState = CharacterMotionStateEnum.Follow, targetId = fdSensors.AssignedShip.Id }, entity.Id);
+					Cue.CreateAndExecute("Character.SetMotionState", new { state = CharacterMotionStateEnum.Follow, Id = fdSensors.AssignedShip.Id }, entity.Id);
 				}
 			}
 
@@ -414,7 +414,7 @@ namespace VALVATOR.FlightDirector.UI
 			{
 				if (entity?.NpcMotionState?.CanMove == true)
 				{
-					Cue.CreateAndExecute("Character.SetMotionState", new { motionState = CharacterMotionStateEnum.Attack, targetId = fdSensors.AssignedShip.Id }, entity.Id);
+					Cue.CreateAndExecute("Character.SetMotionState", new { state = CharacterMotionStateEnum.AttackMotion, Id = fdSensors.AssignedShip.Id }, entity.Id);
 				}
 			}
 
