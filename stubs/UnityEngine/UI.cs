@@ -1,9 +1,34 @@
 // Stand-in for UnityEngine.UI (uGUI): Graphic, Image, Selectable, Button, Toggle, ToggleGroup and Slider as plain
-// state holders with their events, following Unity's documented rules; nothing is drawn. Host-side (not Unity's):
-// Button.Click() and Toggle.Click() act as a pointer click does, honouring interactable.
+// state holders with their events, following Unity's documented rules; nothing is drawn. And the pointer-click part
+// of UnityEngine.EventSystems: the host clicks with OnPointerClick(new PointerEventData(null)), as the event system would.
 using System;
 using System.Linq;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : MonoBehaviour { }
+
+    public class PointerEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2
+        }
+
+        public PointerEventData(EventSystem eventSystem) { }
+
+        public InputButton button { get; set; } = InputButton.Left;
+    }
+
+    public interface IPointerClickHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+}
 
 namespace UnityEngine.UI
 {
@@ -50,7 +75,7 @@ namespace UnityEngine.UI
         public bool IsInteractable() => m_Interactable && isActiveAndEnabled;
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -63,17 +88,17 @@ namespace UnityEngine.UI
             set => m_OnClick = value;
         }
 
-        /// <summary>Host-side: a pointer click, which raises onClick only while the button is interactable and active.</summary>
-        public void Click()
+        /// <summary>A left click raises onClick while the button is interactable and active.</summary>
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (IsInteractable())
+            if (eventData.button == PointerEventData.InputButton.Left && IsInteractable())
             {
                 m_OnClick.Invoke();
             }
         }
     }
 
-    public class Toggle : Selectable
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
@@ -104,10 +129,10 @@ namespace UnityEngine.UI
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
-        /// <summary>Host-side: a pointer click, which flips the toggle while it is interactable and active.</summary>
-        public void Click()
+        /// <summary>A left click flips the toggle while it is interactable and active.</summary>
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (IsInteractable())
+            if (eventData.button == PointerEventData.InputButton.Left && IsInteractable())
             {
                 isOn = !isOn;
             }
