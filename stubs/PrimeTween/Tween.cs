@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Numerics;
 using System.Runtime.CompilerServices;
-using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace PrimeTween
@@ -64,7 +62,7 @@ namespace PrimeTween
         }
 
         /// <summary>An await returns (on the main thread) when the tween completes or is stopped.</summary>
-        public Awaiter GetAwaiter() => new Awaiter(_runner?.Done.Task ?? Task.CompletedTask);
+        public Awaiter GetAwaiter() => new Awaiter(this);
 
         private static Tween Start(float duration, UnityEngine.Object target, Action<float> onProgress)
         {
@@ -114,39 +112,35 @@ namespace PrimeTween
 
         private sealed class Runner
         {
-            internal readonly TaskCompletionSource Done = new TaskCompletionSource();
             internal float StartTime;
             internal float Duration;
             internal UnityEngine.Object Target;
             internal Action<float> Progress;
             internal Action Complete;
+            internal Action Awaiting;
 
             internal void End()
             {
-                Running.Remove(this);
-                Done.TrySetResult();
+                if (Running.Remove(this) && Awaiting != null)
+                {
+                    Engine.Post(Awaiting);
+                }
             }
         }
 
-        public readonly struct Awaiter : ICriticalNotifyCompletion
+        public readonly struct Awaiter : INotifyCompletion
         {
-            private readonly Task _done;
+            private readonly Tween _tween;
 
-            internal Awaiter(Task done) => _done = done;
+            internal Awaiter(Tween tween) => _tween = tween;
 
-            public bool IsCompleted => _done.IsCompleted;
+            public bool IsCompleted => !_tween.isAlive;
 
             public void GetResult()
             {
             }
 
-            public void OnCompleted(Action continuation) => UnsafeOnCompleted(continuation);
-
-            public void UnsafeOnCompleted(Action continuation)
-            {
-                // Posted from the thread that completes the task, at once (a ConfigureAwait(false) continuation would hop to the pool).
-                _done.ContinueWith(_ => Engine.Post(continuation), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
-            }
+            public void OnCompleted(Action continuation) => _tween._runner.Awaiting += continuation;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Cysharp.Threading.Tasks
         {
             if (!task.IsCompleted)
             {
-                new Awaiter(task).OnCompleted(() => Report(task));
+                ResumeOnMainThread(task, () => Report(task));
             }
             else if (task.IsFaulted)
             {
@@ -43,8 +43,14 @@ namespace Cysharp.Threading.Tasks
             }
         }
 
-        /// <summary>Resumes the awaiting method on the main thread (through Engine.Post), whichever thread completes the task.</summary>
-        public readonly struct Awaiter : ICriticalNotifyCompletion
+        /// <summary>Queues the continuation to the main thread once the task completes, whichever thread completes it.</summary>
+        internal static void ResumeOnMainThread(Task task, Action continuation)
+        {
+            // Queued at once by the completing thread (a ConfigureAwait(false) continuation would hop to the pool first).
+            task.ContinueWith(_ => Engine.Post(continuation), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+        }
+
+        public readonly struct Awaiter : INotifyCompletion
         {
             private readonly Task _task;
 
@@ -54,13 +60,7 @@ namespace Cysharp.Threading.Tasks
 
             public void GetResult() => _task.GetAwaiter().GetResult();
 
-            public void OnCompleted(Action continuation) => UnsafeOnCompleted(continuation);
-
-            public void UnsafeOnCompleted(Action continuation)
-            {
-                // Posted from the thread that completes the task, at once (a ConfigureAwait(false) continuation would hop to the pool).
-                _task.ContinueWith(_ => Engine.Post(continuation), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
-            }
+            public void OnCompleted(Action continuation) => ResumeOnMainThread(_task, continuation);
         }
     }
 
@@ -76,8 +76,7 @@ namespace Cysharp.Threading.Tasks
 
         public Awaiter GetAwaiter() => new Awaiter(AsTask());
 
-        /// <summary>Resumes the awaiting method on the main thread (through Engine.Post), whichever thread completes the task.</summary>
-        public readonly struct Awaiter : ICriticalNotifyCompletion
+        public readonly struct Awaiter : INotifyCompletion
         {
             private readonly Task<T> _task;
 
@@ -87,13 +86,7 @@ namespace Cysharp.Threading.Tasks
 
             public T GetResult() => _task.GetAwaiter().GetResult();
 
-            public void OnCompleted(Action continuation) => UnsafeOnCompleted(continuation);
-
-            public void UnsafeOnCompleted(Action continuation)
-            {
-                // Posted from the thread that completes the task, at once (a ConfigureAwait(false) continuation would hop to the pool).
-                _task.ContinueWith(_ => Engine.Post(continuation), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
-            }
+            public void OnCompleted(Action continuation) => UniTask.ResumeOnMainThread(_task, continuation);
         }
     }
 
