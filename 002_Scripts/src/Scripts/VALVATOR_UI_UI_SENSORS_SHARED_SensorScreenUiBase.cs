@@ -172,7 +172,7 @@ namespace VALVATOR.UI.Shared
 
                 reticle.anchoredPosition = blip.RectTransform.anchoredPosition;
 
-                var sizeDeltaScale = Mathf.InverseLerp(MinBlipSizeDelta, MaxBlipSizeDelta, blip.Size);
+                var sizeDeltaScale = Mathf.InverseLerp(MinCharacterSize, MaxCharacterSize, blip.Size);
                 var scaledSizeDelta = Mathf.Lerp(MinReticleSizeDelta, MaxReticleSizeDelta, sizeDeltaScale);
                 reticle.sizeDelta = new Vector2(scaledSizeDelta, scaledSizeDelta);
             }

@@ -204,6 +204,7 @@ namespace VALVATOR.Ship.Shared
             {
                 if (!allowTargetOwnShip && spawnedObject.Id == assignedShip.Id)
                 {
+                    OnCharacterSelectedEvent?.Invoke(null);
                     return;
                 }
 

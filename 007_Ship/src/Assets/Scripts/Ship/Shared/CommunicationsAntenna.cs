@@ -195,6 +195,7 @@ namespace VALVATOR.Ship.Shared
 
             var previousCharacter = allCommTargets[id];
             allCommTargets.Remove(id);
+            if (commTargetsInRange.Remove(id)) { OnCommSignalInRangeRemovedEvent?.Invoke(previousCharacter); }
             OnCommSignalRemovedEvent?.Invoke(previousCharacter);
         }
 
