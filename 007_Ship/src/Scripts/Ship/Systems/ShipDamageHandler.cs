@@ -32,7 +32,7 @@ namespace VALVATOR.Ship.Systems
         {
             Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new
             {
-                cue = "ShipDamageSoundEffect"
+                id = "ShipDamageSoundEffect"
             }, spawnedObject.Id);
 
             float incomingDamage = details.config.effectValue * 1f * defenseState.DamageMultiplier;
@@ -45,7 +45,7 @@ namespace VALVATOR.Ship.Systems
                 _lastCameraShakeTime = Time.time;
                 Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new
                 {
-                    cue = "CameraShake"
+                    id = "CameraShake"
                 }, spawnedObject.Id);
             }
 

@@ -250,7 +250,7 @@ namespace VALVATOR.Ship.Systems
 
         private void BlowoutEffect()
         {
-            Cue.CreateAndExecute(@$"Scripts.TriggerCueCardFromFile", new { fileName = "BlowoutReactor" }, spawnedObject.Id);
+            Cue.CreateAndExecute(@$"Scripts.TriggerCueCardFromFile", new { id = "BlowoutReactor" }, spawnedObject.Id);
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace VALVATOR.Ship.CrewStations.Repairs
+{
+    public enum RepairCrewStatus
+    {
+        Idle,
+        InTransit,
+        Repairing
+    }
+}
