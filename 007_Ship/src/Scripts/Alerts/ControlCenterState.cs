@@ -248,7 +248,7 @@ namespace VALVATOR.Ship.Alerts
             }
 
             _cueCardId = cueCardId;
-            Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new Arg<string>("SpecialProcedureStarted"), spawnedObject.Id);
+            Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new TriggerCueOrCueCardByIdData { id = "SpecialProcedureStarted" }, spawnedObject.Id);
             _completionTween.Stop();
             _inProgress = true;
             _plannedTasks.Clear();
@@ -319,7 +319,7 @@ namespace VALVATOR.Ship.Alerts
                 return;
             }
 
-            Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new Arg<string>("SpecialProcedureCanceled"), spawnedObject.Id);
+            Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new TriggerCueOrCueCardByIdData { id = "SpecialProcedureCanceled" }, spawnedObject.Id);
             ClearSpecialProcedure();
         }
 
@@ -336,12 +336,12 @@ namespace VALVATOR.Ship.Alerts
             _completedTaskCount = _plannedTaskCount;
             currentTaskIndex = _plannedTaskCount;
             UpdateProgress();
-            Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new Arg<string>("SpecialProcedureCompleted"), spawnedObject.Id);
+            Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new TriggerCueOrCueCardByIdData { id = "SpecialProcedureCompleted" }, spawnedObject.Id);
             _completionTween = Tween.Delay(CompletionTweenDuration).OnComplete(() =>
             {
                 if (!string.IsNullOrEmpty(_cueCardId))
                 {
-                    Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new Arg<string>(_cueCardId), spawnedObject.Id);
+                    Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new TriggerCueOrCueCardByIdData { id = _cueCardId }, spawnedObject.Id);
                 }
 
                 ClearSpecialProcedure();

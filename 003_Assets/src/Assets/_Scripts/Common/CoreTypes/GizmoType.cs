@@ -7,7 +7,7 @@ namespace VALVATOR.CoreTypes
 		SliderC,
 		FlipSwitchA,
 		FlipSwitchB,
-		ButtonA,
-		ButtonB
+		HexButtonA,
+		HexButtonB
 	}
 }

@@ -2,7 +2,7 @@ using deVoid.Utils;
 using VALVATOR.CoreTypes;
 using VALVATOR.CoreTypes.Messaging;
 using VALVATOR.Scripting;
-using ValvatorNetworking;
+using VALVATOR.Networking;
 using Mirror;
 using Template.Scripts.Utilities;
 using UnityEngine;

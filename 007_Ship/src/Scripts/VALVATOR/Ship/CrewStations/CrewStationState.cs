@@ -204,7 +204,7 @@ namespace VALVATOR.Ship.CrewStations {
             stationStaticDetailsJsonDictionary.Clear();
             crewStationDetails.Clear();
 
-            NetworkallowMenuButton = PlayerPrefs.GetInt("Allow Menu Button on Crew Stations", 1) == 1;
+            allowMenuButton = PlayerPrefs.GetInt("Allow Menu Button on Crew Stations", 1) == 1;
 
             foreach (var stationConfig in stations) {
                 if (string.IsNullOrEmpty(stationConfig.name)) {

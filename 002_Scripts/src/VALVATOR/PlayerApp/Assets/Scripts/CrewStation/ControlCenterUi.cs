@@ -186,7 +186,7 @@ namespace VALVATOR.UI.CrewStations.ControlCenter
 
             var requestPayload = new
             {
-                StationName = _stationName,
+                station = _stationName,
                 SpriteType = spriteType.ToString(),
                 RequesterId = requesterId.ToString(),
             };
@@ -413,12 +413,12 @@ namespace VALVATOR.UI.CrewStations.ControlCenter
 
         private void OnHexButtonGizmoAClicked()
         {
-            SendGizmoStateUpdate(GizmoType.ButtonA);
+            SendGizmoStateUpdate(GizmoType.HexButtonA);
         }
 
         private void OnHexButtonGizmoBClicked()
         {
-            SendGizmoStateUpdate(GizmoType.ButtonB);
+            SendGizmoStateUpdate(GizmoType.HexButtonB);
         }
 
         private void SendGizmoStateUpdate(
@@ -433,7 +433,7 @@ namespace VALVATOR.UI.CrewStations.ControlCenter
 
             var arguments = new
             {
-                stationName = _stationName,
+                station = _stationName,
                 gizmoType = gizmoType.ToString(),
                 sliderValue,
                 switchValue,

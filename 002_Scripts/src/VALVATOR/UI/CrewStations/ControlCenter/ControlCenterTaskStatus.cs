@@ -1,0 +1,9 @@
+namespace VALVATOR.UI.CrewStations.ControlCenter
+{
+    public enum ControlCenterTaskStatus
+    {
+        Pending,
+        Active,
+        Completed
+    }
+}

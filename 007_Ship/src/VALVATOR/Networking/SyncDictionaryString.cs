@@ -1,0 +1,4 @@
+namespace VALVATOR.Networking
+{
+    public class SyncDictionaryString : SyncDictionaryBase<string> { }
+}
