@@ -95,6 +95,7 @@ namespace VALVATOR.NPCs
         public event Action<CharacterMotionStateEnum> OnMotionStateChangedEvent;
         public event Action<bool> OnCanMoveChangedEvent;
         public event Action<float> OnNormalizedSpeedChangedEvent;
+        public event Action<float> OnNormalizedTurnSpeedChangedEvent;
 
         private void Awake()
         {
@@ -106,7 +107,7 @@ namespace VALVATOR.NPCs
             Signals.Get<RefreshHookSignal>().AddListener(RefreshHooks);
 
             spawnedObject.NpcHealthState.OnDiedServer += OnDied;
-            if (isServer)
+            if (NetworkServer.active)
             {
                 npcHealthState.OnEnginesOnlineChanged += SetEnginesOnline;
             }
@@ -303,7 +304,7 @@ namespace VALVATOR.NPCs
                 Debug.LogWarning("[Server] function 'System.Void VALVATOR.NPCs.NpcMotionState::SetCanMove(System.Nullable`1<System.Boolean>)' called when server was not active");
                 return;
             }
-            NetworkcanMove = value.GetValueOrDefault();
+            canMove = value.GetValueOrDefault();
             OnCanMoveChangedEvent?.Invoke(canMove);
         }
 
@@ -315,7 +316,7 @@ namespace VALVATOR.NPCs
                 Debug.LogWarning("[Server] function 'System.Void VALVATOR.NPCs.NpcMotionState::SetNormalizedSpeed(System.Nullable`1<System.Single>)' called when server was not active");
                 return;
             }
-            NetworknormalizedSpeed = Mathf.Clamp01(value.GetValueOrDefault());
+            normalizedSpeed = Mathf.Clamp01(value.GetValueOrDefault());
             OnNormalizedSpeedChangedEvent?.Invoke(normalizedSpeed);
         }
 
@@ -347,7 +348,8 @@ namespace VALVATOR.NPCs
                 Debug.LogWarning("[Server] function 'System.Void VALVATOR.NPCs.NpcMotionState::SetNormalizedTurnSpeed(System.Nullable`1<System.Single>)' called when server was not active");
                 return;
             }
-            NetworknormalizedTurnSpeed = Mathf.Clamp01(value.GetValueOrDefault());
+            normalizedTurnSpeed = Mathf.Clamp01(value.GetValueOrDefault());
+            OnNormalizedTurnSpeedChangedEvent?.Invoke(normalizedTurnSpeed);
         }
 
         [Command(requiresAuthority = false)]
@@ -398,10 +400,10 @@ namespace VALVATOR.NPCs
                     case CharacterMotionStateEnum.Ram:
                         if (cue.Id.HasValue)
                         {
-                            NetworktargetId = cue.Id.Value;
+                            targetId = cue.Id.Value;
                             if (targetId == -1)
                             {
-                                NetworktargetId = SpawnedObject.GetPlayerShipId();
+                                targetId = SpawnedObject.GetPlayerShipId();
                             }
                             target = SpawnedObject.GetSpawnedObjectById(targetId);
                         }
@@ -409,13 +411,13 @@ namespace VALVATOR.NPCs
                     case CharacterMotionStateEnum.GoToPoint:
                         if (cue.Point.HasValue)
                         {
-                            NetworktargetPoint = cue.Point.Value;
+                            targetPoint = cue.Point.Value;
                         }
                         break;
                     case CharacterMotionStateEnum.Patrol:
                         if (cue.waypoints.Count > 0)
                         {
-                            Networkwaypoints = cue.waypoints;
+                            waypoints = cue.waypoints;
                         }
                         break;
                 }
@@ -435,7 +437,7 @@ namespace VALVATOR.NPCs
                 return;
             }
             this.currentMotionState = newMotionState;
-            Network_motionStateInt = (int)newMotionState;
+            _motionStateInt = (int)newMotionState;
             OnMotionStateChangedEvent?.Invoke(currentMotionState);
         }
 
@@ -472,7 +474,7 @@ namespace VALVATOR.NPCs
             var min = 0f;
             var nullable = value;
             float max = nullable.HasValue ? nullable.GetValueOrDefault() : 2000f;
-            NetworkaggroRange = Mathf.Max(min, max);
+            aggroRange = Mathf.Max(min, max);
         }
 
         [Command(requiresAuthority = false)]
@@ -482,7 +484,7 @@ namespace VALVATOR.NPCs
             {
                 return;
             }
-            NetworkbeingTowed = newValue;
+            beingTowed = newValue;
             OnTowedChangedEvent?.Invoke(beingTowed);
         }
 
@@ -493,7 +495,7 @@ namespace VALVATOR.NPCs
             {
                 return;
             }
-            Networkrooted = newValue;
+            rooted = newValue;
             OnRootedChangedEvent?.Invoke(rooted);
         }
         
@@ -505,7 +507,7 @@ namespace VALVATOR.NPCs
                 Debug.LogWarning("[Server] function 'System.Void VALVATOR.NPCs.NpcMotionState::SetEnginesOnline(System.Boolean)' called when server was not active");
                 return;
             }
-            NetworkenginesOnline = newValue;
+            enginesOnline = newValue;
             OnEnginesOnlineChangedEvent?.Invoke(enginesOnline);
         }
 

@@ -59,6 +59,7 @@ namespace VALVATOR.NPCs.Steering
             _npcMotionState.OnMotionStateChangedEvent += OnMotionStateChanged;
             _npcMotionState.OnCanMoveChangedEvent += SetCanMove;
             _npcMotionState.OnNormalizedSpeedChangedEvent += SetNormalizedSpeed;
+            _npcMotionState.OnNormalizedTurnSpeedChangedEvent += SetNormalizedTurnSpeed;
             _npcMotionState.OnTowedChangedEvent += SetTowed;
             _npcMotionState.OnRootedChangedEvent += SetRoot;
             _npcMotionState.OnEnginesOnlineChangedEvent += SetEnginesOnline;
@@ -118,6 +119,7 @@ namespace VALVATOR.NPCs.Steering
                 _npcMotionState.OnMotionStateChangedEvent -= OnMotionStateChanged;
                 _npcMotionState.OnCanMoveChangedEvent -= SetCanMove;
                 _npcMotionState.OnNormalizedSpeedChangedEvent -= SetNormalizedSpeed;
+                _npcMotionState.OnNormalizedTurnSpeedChangedEvent -= SetNormalizedTurnSpeed;
                 _npcMotionState.OnTowedChangedEvent -= SetTowed;
                 _npcMotionState.OnRootedChangedEvent -= SetRoot;
                 _npcMotionState.OnEnginesOnlineChangedEvent -= SetEnginesOnline;
@@ -211,6 +213,8 @@ namespace VALVATOR.NPCs.Steering
                 case CharacterMotionStateEnum.GoToPoint:
                     GoToPoint(_npcMotionState.TargetPoint);
                     break;
+                case CharacterMotionStateEnum.Cue:
+                case CharacterMotionStateEnum.None:
                 case CharacterMotionStateEnum.HoldPosition:
                     HoldPosition();
                     break;
@@ -438,8 +442,8 @@ namespace VALVATOR.NPCs.Steering
                     var chosenId = targetIdsWithinAggroRange.GetRandomItem();
                     Cue.CreateAndExecute("Character.SetMotionState", new
                     {
-                        State = CharacterMotionStateEnum.AttackMotion,
-                        TargetId = chosenId
+                        state = CharacterMotionStateEnum.AttackMotion,
+                        Id = chosenId
                     }, myId);
                 }
             }

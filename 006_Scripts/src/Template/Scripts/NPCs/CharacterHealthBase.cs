@@ -49,7 +49,7 @@ namespace VALVATOR.NPCs
                 foreach (string cueCardId in BehaviorConfig.onSpawned.cueCardIds)
                 {
                     Cue.CreateAndExecute(
-                        "Scripts.TriggerCueCardFromFile", new ValueCue<string>(cueCardId),
+                        "Scripts.TriggerCueCardFromFile", new TriggerCueOrCueCardByIdData { id = cueCardId },
                         spawnedObject.Id
                     );
                 }
@@ -72,7 +72,7 @@ namespace VALVATOR.NPCs
                 foreach (string cueCardId in BehaviorConfig.onDied.cueCardIds)
                 {
                     Cue.CreateAndExecute(
-                        "Scripts.TriggerCueCardFromFile", new ValueCue<string>(cueCardId),
+                        "Scripts.TriggerCueCardFromFile", new TriggerCueOrCueCardByIdData { id = cueCardId },
                         spawnedObject.Id
                     );
                 }

@@ -61,7 +61,7 @@ namespace VALVATOR.NPCs
         
         private void OnDestroy()
         {
-            if (characterState != null)
+            if (appearanceState != null)
             {
                 // Unhook client state events
                 appearanceState.OnModelSetOnClient -= OnModelSet;

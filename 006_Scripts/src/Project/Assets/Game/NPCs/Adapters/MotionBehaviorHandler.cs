@@ -41,7 +41,7 @@ namespace VALVATOR.NPCs
 
             foreach (string cueCardName in trigger.cueCardIds)
             {
-                Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new { cueCardName }, targetObjectId);
+                Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new { id = cueCardName }, targetObjectId);
             }
         }
 

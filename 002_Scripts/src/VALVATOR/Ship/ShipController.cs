@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace VALVATOR.Ship
+{
+    // Marks the player ship's spawned object.
+    public class ShipController : MonoBehaviour
+    {
+    }
+}

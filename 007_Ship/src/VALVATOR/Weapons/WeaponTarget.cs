@@ -1,0 +1,8 @@
+namespace VALVATOR.Weapons
+{
+    public enum WeaponTarget
+    {
+        Primary,
+        UpperHull
+    }
+}
