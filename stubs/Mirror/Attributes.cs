@@ -21,5 +21,8 @@ namespace Mirror
     public sealed class TargetRpcAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ClientRpcAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Method)]
     public sealed class ServerAttribute : Attribute { }
 }

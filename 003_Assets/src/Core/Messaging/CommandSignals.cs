@@ -60,4 +60,7 @@ namespace VALVATOR.CoreTypes.Messaging {
     public class CharacterSetAggroRangeCommandSignal : ASignal<int, string> { }
     public class CharacterSetShieldsCommandSignal : ASignal<int, string> { }
     public class CharacterSetShieldsRegenEnabledCommandSignal : ASignal<int, string> { }
+    public class CharacterSetWeaponsPercentCommandSignal : ASignal<int, string> { }
+    public class CharacterSetShieldsPercentCommandSignal : ASignal<int, string> { }
+    public class CharacterSetEnginesPercentCommandSignal : ASignal<int, string> { }
 }
