@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one process-wide loop: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Valvator.Tests
+{
+    public static class Paths
+    {
+        public static string Root { get; } = FindRoot();
+
+        public static string ContentPack => Path.Combine(Root, "ContentPack");
+
+        private static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "ContentPack")))
+            {
+                dir = dir.Parent;
+            }
+            return dir?.FullName ?? throw new DirectoryNotFoundException("ContentPack");
+        }
+    }
+
+    // Collects the log lines written while it lives.
+    public sealed class LogCapture : IDisposable
+    {
+        private readonly List<(LogType type, string text)> _lines = new();
+
+        public LogCapture()
+        {
+            Debug.PrintToConsole = false;
+            Application.logMessageReceived += OnLog;
+        }
+
+        public IEnumerable<string> Errors => _lines.Where(l => l.type is LogType.Error or LogType.Exception).Select(l => l.text);
+
+        public bool Has(string fragment) => _lines.Any(l => l.text.Contains(fragment));
+
+        public void Dispose() => Application.logMessageReceived -= OnLog;
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            lock (_lines)
+            {
+                _lines.Add((type, condition));
+            }
+        }
+    }
+}
