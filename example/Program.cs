@@ -35,6 +35,7 @@ namespace Valvator.Example
             Signals.Get<InventoryState.InventorySlotAndItemChangedSignal>().AddListener((_, slot) => Debug.Log($"[Example] Inventory {slot.id}: {slot.quantity}/{slot.capacity}"));
             Signals.Get<SystemHealthPercentChangedSignal>().AddListener((_, system, percent) => Debug.Log($"[Example] {system} health: {percent:P0}"));
             Signals.Get<MusicAlbumChangedSignal>().AddListener((_, album) => Debug.Log($"[Example] Music album: {album}"));
+            Signals.Get<VolumeChangedSignal>().AddListener((_, parameter, volume) => Debug.Log($"[Example] Volume {parameter}: {volume}"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
         }
     }
