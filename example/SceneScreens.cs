@@ -50,6 +50,7 @@ namespace Valvator.Example
             FlightDirector = SceneBuilder.Node("FlightDirector");
             FlightDirector.Add<AssignedShip>();
             FlightDirector.Add<FdConfigLoader>();
+            FlightDirector.Add<VALVATOR.Inventory.InventoryLoader>().Wire("flightDirector", true);
             FlightDirector.Add<FdSensors>().Wire("blipType", BlipType.FlightDirector);
             FlightDirector.Add<FdSensorScreenUi>().Wire("blipPrefab", BlipPrefab(BlipType.FlightDirector)).Wire("reticlePrefab", Engine.CreatePrefab("Reticle").Add<RectTransform>().gameObject);
 

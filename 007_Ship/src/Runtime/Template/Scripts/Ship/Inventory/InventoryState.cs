@@ -229,7 +229,7 @@ namespace VALVATOR.Ship.Inventory
 
                 if (quantityDictionary.ContainsKey(slot.id))
                 {
-                    quantityDictionary.Set(slot.id, slot.quantity);
+                    quantityDictionary.Set(slot.id, Mathf.Min(slot.quantity, slot.capacity));
                 }
                 else
                 {
@@ -363,6 +363,12 @@ namespace VALVATOR.Ship.Inventory
                 if (!itemDetails.blueprint.AsValueEnumerable().All(blueprintItem => HaveEnoughItems(blueprintItem.id, blueprintItem.quantity)))
                 {
                     Debug.LogWarning($"[InventoryState] Failed to create {itemId}: Not enough resources.");
+                    return;
+                }
+
+                if (GetQuantityForItemId(itemId) >= GetCapacityForItemId(itemId))
+                {
+                    Debug.LogWarning($"[InventoryState] Failed to create {itemId}: Inventory is full.");
                     return;
                 }
 
