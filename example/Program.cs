@@ -30,6 +30,8 @@ namespace Valvator.Example
             Signals.Get<TimeRunningChangedSignal>().AddListener(running => Debug.Log($"[Example] Time running: {running}"));
             Signals.Get<CrewStationConnectedChangedSignal>().AddListener((_, station, value) => Debug.Log($"[Example] Station {station} connected: {value}"));
             Signals.Get<CrewStationLoginChangedSignal>().AddListener((_, station, value) => Debug.Log($"[Example] Station {station} logged in: {value}"));
+            Signals.Get<CrewStationHealthChangedSignal>().AddListener((_, station, value) => Debug.Log($"[Example] Station {station} health: {value}"));
+            Signals.Get<CrewStationOverlayChangedSignal>().AddListener((_, station, value) => Debug.Log($"[Example] Station {station} overlay: {value}"));
             Signals.Get<AlertLevelChangedSignal>().AddListener((_, level) => Debug.Log($"[Example] Alert level: {level}"));
             Signals.Get<StatusTextChangedSignal>().AddListener((_, text) => Debug.Log($"[Example] Status: {text}"));
             Signals.Get<InventoryState.InventorySlotAndItemChangedSignal>().AddListener((_, slot) => Debug.Log($"[Example] Inventory {slot.id}: {slot.quantity}/{slot.capacity}"));
