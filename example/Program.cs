@@ -36,6 +36,7 @@ namespace Valvator.Example
             Signals.Get<SystemHealthPercentChangedSignal>().AddListener((_, system, percent) => Debug.Log($"[Example] {system} health: {percent:P0}"));
             Signals.Get<MusicAlbumChangedSignal>().AddListener((_, album) => Debug.Log($"[Example] Music album: {album}"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
+            Signals.Get<CharacterNameChangedSignal>().AddListener((id, name) => Debug.Log($"[Example] Character {id} name: {name}"));
         }
     }
 }
