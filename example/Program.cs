@@ -39,6 +39,7 @@ namespace Valvator.Example
             Signals.Get<MusicAlbumChangedSignal>().AddListener((_, album) => Debug.Log($"[Example] Music album: {album}"));
             Signals.Get<VolumeChangedSignal>().AddListener((_, parameter, volume) => Debug.Log($"[Example] Volume {parameter}: {volume}"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
+            Signals.Get<CharacterNameChangedSignal>().AddListener((id, name) => Debug.Log($"[Example] Character {id} name: {name}"));
         }
     }
 }
