@@ -34,6 +34,9 @@ namespace Valvator.Example
             Signals.Get<StatusTextChangedSignal>().AddListener((_, text) => Debug.Log($"[Example] Status: {text}"));
             Signals.Get<InventoryState.InventorySlotAndItemChangedSignal>().AddListener((_, slot) => Debug.Log($"[Example] Inventory {slot.id}: {slot.quantity}/{slot.capacity}"));
             Signals.Get<SystemHealthPercentChangedSignal>().AddListener((_, system, percent) => Debug.Log($"[Example] {system} health: {percent:P0}"));
+            Signals.Get<SystemPowerPercentChangedSignal>().AddListener((_, system, percent) => Debug.Log($"[Example] {system} power: {percent:P0}"));
+            Signals.Get<ReactorShowBlowoutWarningChangedSignal>().AddListener((_, warning) => Debug.Log($"[Example] Reactor blowout warning: {warning}"));
+            Signals.Get<RepairSpeedChangedSignal>().AddListener((_, speed) => Debug.Log($"[Example] Repair speed: {speed}"));
             Signals.Get<MusicAlbumChangedSignal>().AddListener((_, album) => Debug.Log($"[Example] Music album: {album}"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
         }

@@ -19,6 +19,7 @@ using VALVATOR.Ship.CrewStations.Weapons;
 using VALVATOR.Ship.CrewStations.WebView;
 using VALVATOR.Ship.CrewStations.Communications;
 using VALVATOR.Ship.Shared;
+using VALVATOR.Ship.Systems;
 using VALVATOR.UI;
 using VALVATOR.UI.CrewStations;
 using VALVATOR.UI.CrewStations.ControlCenter;
@@ -118,6 +119,8 @@ namespace Valvator.Example
             CrewStation.Child<NavigationSensors>("NavigationSensors").Wire("blipType", BlipType.NavigationAndSensors);
             CrewStation.Child<WeaponsSensors>("WeaponsSensors").Wire("blipType", BlipType.Weapons);
             CrewStation.Add<CommunicationsAntenna>();
+            CrewStation.Child<HealthSignalReceiver>("ReactorHealthBar").Wire("systemId", "Reactor");
+            CrewStation.Child<PowerSignalReceiver>("ReactorPowerBar").Wire("systemId", "Reactor");
         }
     }
 }
