@@ -36,6 +36,8 @@ namespace Valvator.Example
             Signals.Get<SystemHealthPercentChangedSignal>().AddListener((_, system, percent) => Debug.Log($"[Example] {system} health: {percent:P0}"));
             Signals.Get<MusicAlbumChangedSignal>().AddListener((_, album) => Debug.Log($"[Example] Music album: {album}"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
+            Signals.Get<AmmoChangedSignal>().AddListener((_, launcher, ammo) => Debug.Log($"[Example] Launcher {launcher} ammo: {ammo}"));
+            Signals.Get<CharacterHealthChangedSignal>().AddListener((id, health) => Debug.Log($"[Example] Character {id} health: {health:0}"));
         }
     }
 }

@@ -116,7 +116,7 @@ namespace Valvator.Example
             var targetDetails = CrewStation.Child<OperationsTargetDetailsUi>("TargetDetails").Wire("navigationSensors", operationsSensors);
             controllers["OperationsSensors"] = CrewStation.Child<OperationSensorsModuleController>("OperationsSensorsModule").Wire("targetDetailsUi", targetDetails).Wire("viewscreenHudUi", screen);
             CrewStation.Child<NavigationSensors>("NavigationSensors").Wire("blipType", BlipType.NavigationAndSensors);
-            CrewStation.Child<WeaponsSensors>("WeaponsSensors").Wire("blipType", BlipType.Weapons);
+            CrewStation.Child<WeaponsSensors>("WeaponsSensors").Wire("blipType", BlipType.Weapons).Wire("allowTargetOwnShip", false);
             CrewStation.Add<CommunicationsAntenna>();
         }
     }

@@ -107,6 +107,11 @@ namespace VALVATOR.Ship.Shared
         private void OnIdSet(int id)
         {
             AssignedShipSpawnedObject = SpawnedObject.GetSpawnedObjectById(id);
+            // Selected before the ship was known (auto-select on Start): the own-ship rule applies now.
+            if (SelectedObject != null && SelectedObject.Id == id)
+            {
+                SelectCharacter(SelectedObject);
+            }
         }
         
         protected virtual void LateUpdate()

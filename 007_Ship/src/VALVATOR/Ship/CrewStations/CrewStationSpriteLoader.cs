@@ -7,17 +7,19 @@ using UnityEngine;
 
 namespace VALVATOR.Ship.CrewStations
 {
-    // Answers sprite requests (crew-station images, module icons, inventory icons) with PNGs from the content pack.
+    // Answers sprite requests (crew-station images, module icons, inventory icons, sensor sprites) with PNGs from the content pack.
     public class CrewStationSpriteLoader : MonoBehaviour
     {
         private void Awake()
         {
             Signals.Get<RequestCrewStationSpriteSignal>().AddListener(OnRequestSprite);
+            Signals.Get<RequestSensorSpriteSignal>().AddListener(OnRequestSprite);
         }
 
         private void OnDestroy()
         {
             Signals.Get<RequestCrewStationSpriteSignal>().RemoveListener(OnRequestSprite);
+            Signals.Get<RequestSensorSpriteSignal>().RemoveListener(OnRequestSprite);
         }
 
         private void OnRequestSprite(string relativePath, Action<Sprite> callback)
