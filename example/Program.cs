@@ -43,6 +43,8 @@ namespace Valvator.Example
             Signals.Get<VolumeChangedSignal>().AddListener((_, parameter, volume) => Debug.Log($"[Example] Volume {parameter}: {volume}"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
             Signals.Get<CharacterNameChangedSignal>().AddListener((id, name) => Debug.Log($"[Example] Character {id} name: {name}"));
+            Signals.Get<AmmoChangedSignal>().AddListener((_, launcher, ammo) => Debug.Log($"[Example] Launcher {launcher} ammo: {ammo}"));
+            Signals.Get<CharacterHealthChangedSignal>().AddListener((id, health) => Debug.Log($"[Example] Character {id} health: {health:0}"));
         }
     }
 }
