@@ -1,28 +1,40 @@
 using System;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace VALVATOR.UI.CrewStations.ControlCenter
 {
     // A two-state flip switch with a label.
     public class FlipSwitchGizmo : MonoBehaviour
     {
+        [SerializeField] private Toggle toggle;
+        [SerializeField] private TextMeshProUGUI labelText;
+
         public event Action<bool> OnSwitched;
 
-        public string Label { get; private set; }
-        public bool CurrentState { get; private set; }
+        public bool CurrentState => toggle.isOn;
 
         public static string StyleStringForGizmo(string text) => (text ?? string.Empty).Trim().ToUpperInvariant();
 
-        public void PopulateUi(string label)
+        private void Awake()
         {
-            Label = StyleStringForGizmo(label);
+            toggle.onValueChanged.AddListener(OnToggleChanged);
         }
 
-        // Flips the switch, as the player does.
-        public void Switch()
+        private void OnDestroy()
         {
-            CurrentState = !CurrentState;
-            OnSwitched?.Invoke(CurrentState);
+            toggle.onValueChanged.RemoveListener(OnToggleChanged);
+        }
+
+        public void PopulateUi(string label)
+        {
+            labelText.SetText(StyleStringForGizmo(label));
+        }
+
+        private void OnToggleChanged(bool value)
+        {
+            OnSwitched?.Invoke(value);
         }
     }
 }

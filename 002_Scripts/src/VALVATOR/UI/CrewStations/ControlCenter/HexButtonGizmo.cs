@@ -1,32 +1,28 @@
+using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace VALVATOR.UI.CrewStations.ControlCenter
 {
     // A hexagonal push button with a title, a label and an icon.
     public class HexButtonGizmo : MonoBehaviour
     {
-        public UnityEvent OnClick = new();
+        [SerializeField] private Button button;
+        [SerializeField] private TextMeshProUGUI titleText;
+        [SerializeField] private TextMeshProUGUI labelText;
+        [SerializeField] private Image iconImage;
 
-        public string Title { get; private set; }
-        public string Label { get; private set; }
-        public Sprite Icon { get; private set; }
+        public Button.ButtonClickedEvent OnClick => button.onClick;
 
         public void PopulateUi(string title, string label)
         {
-            Title = title;
-            Label = label;
+            titleText.SetText(title);
+            labelText.SetText(label);
         }
 
         public void SetIcon(Sprite icon)
         {
-            Icon = icon;
-        }
-
-        // Presses the button, as the player does.
-        public void Press()
-        {
-            OnClick.Invoke();
+            iconImage.sprite = icon;
         }
     }
 }

@@ -1,38 +1,41 @@
-using System;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace VALVATOR.UI.CrewStations.ControlCenter
 {
     // A stepped slider: one step per increment label.
     public class SliderGizmo : MonoBehaviour
     {
+        [SerializeField] private Slider slider;
+        [SerializeField] private TextMeshProUGUI titleText;
+
         public UnityEvent<int> OnSliderValueChanged = new();
 
-        public string Title { get; private set; }
-        public string[] IncrementLabels { get; private set; } = Array.Empty<string>();
-        public int CurrentValue { get; private set; }
+        public int CurrentValue => Mathf.RoundToInt(slider.value);
+
+        private void Awake()
+        {
+            slider.onValueChanged.AddListener(OnValueChanged);
+        }
+
+        private void OnDestroy()
+        {
+            slider.onValueChanged.RemoveListener(OnValueChanged);
+        }
 
         public void PopulateUi(string title, string[] incrementLabels)
         {
-            Title = title;
-            IncrementLabels = incrementLabels ?? Array.Empty<string>();
-            CurrentValue = Mathf.Clamp(CurrentValue, 0, MaxValue);
+            titleText.SetText(title);
+            slider.wholeNumbers = true;
+            slider.minValue = 0;
+            slider.maxValue = Mathf.Max(0, (incrementLabels?.Length ?? 0) - 1);
         }
 
-        // Moves the slider to a step, as the player drags it.
-        public void SetValue(int value)
+        private void OnValueChanged(float value)
         {
-            value = Mathf.Clamp(value, 0, MaxValue);
-            if (value == CurrentValue)
-            {
-                return;
-            }
-
-            CurrentValue = value;
-            OnSliderValueChanged.Invoke(value);
+            OnSliderValueChanged.Invoke(Mathf.RoundToInt(value));
         }
-
-        private int MaxValue => Mathf.Max(0, IncrementLabels.Length - 1);
     }
 }
