@@ -51,7 +51,7 @@ namespace Valvator.Tests
             Assert.Equal(100f, Station("Helm").health);
             Assert.Equal("", Station("Helm").overlay);
             Assert.Equal("Images/Login.png", Station("Helm").loginImagePath);
-            Assert.Equal(new[] { "ControlCenter", "OperationsSensors", "Defense", "Reactor", "Repairs", "SynthesisLab", "Weapons" }, Station("Operations").modules.Select(m => m.id));
+            Assert.Equal(new[] { "ControlCenter", "OperationsSensors", "Defense", "Reactor", "Repairs", "SynthesisLab", "Weapons", "Navigation", "WebView" }, Station("Operations").modules.Select(m => m.id));
             Assert.Equal("Coolant", Station("Operations").modules[0].GetSettings<ControlCenterModuleSettings>().sliderA.title);
             Assert.Equal(true, Stations.Peek("allowMenuButton"));
             Engine.Step(2);
