@@ -56,8 +56,14 @@ namespace Valvator.Example
             var systems = FlightDirector.Add<FdSystemsUi>();
             systems.Wire("repairSliders", Sliders(systems.gameObject, "Health"));
             systems.Wire("powerSliders", Sliders(systems.gameObject, "Power"));
-            FlightDirector.Add<FdShieldsUi>().Wire("monoBehaviorEventUtility", FlightDirector.Child<Template.Scripts.Utilities.MonoBehaviorEventUtility>("ShieldsEvents"));
-            FlightDirector.Add<FdSensorsUi>();
+            systems.Wire("repairSpeedSlider", Ranged(systems.gameObject, "RepairSpeed", 5f)).Wire("reactorTemperatureSlider", Ranged(systems.gameObject, "ReactorTemperature", 100f));
+            FlightDirector.Add<FdShieldsUi>().Wire("monoBehaviorEventUtility", FlightDirector.Child<Template.Scripts.Utilities.MonoBehaviorEventUtility>("ShieldsEvents"))
+                .Wire("damageMultiplierSlider", Ranged(FlightDirector, "DamageMultiplier", 2f));
+            var sensors = FlightDirector.Add<FdSensorsUi>();
+            foreach (var range in new[] { "sensorMaxRangeWidget", "weaponMaxRangeWidget", "commMaxRangeWidget" })
+            {
+                sensors.Wire(range, Ranged(FlightDirector, range, 10000f));
+            }
             FlightDirector.Add<FdReorientUi>();
             FlightDirector.Add<FdMusicUi>();
             var quickAccess = FlightDirector.Add<FdQuickAccessSoundEffectUi>();
@@ -78,9 +84,18 @@ namespace Valvator.Example
             var sliders = new SerializedDictionary<string, SliderEntryWidget>();
             foreach (var system in Systems)
             {
-                sliders[system] = owner.Child<SliderEntryWidget>($"{system}{kind}");
+                sliders[system] = Ranged(owner, $"{system}{kind}", 100f);
             }
             return sliders;
+        }
+
+        // A slider entry whose slider runs from 0 to max, as set in the scene.
+        private static SliderEntryWidget Ranged(GameObject owner, string name, float max)
+        {
+            var widget = owner.Child<SliderEntryWidget>(name);
+            var slider = widget.gameObject.Child<UnityEngine.UI.Slider>("Slider");
+            slider.maxValue = max;
+            return widget.Wire("slider", slider);
         }
 
         private static GameObject BlipPrefab(BlipType blipType)
