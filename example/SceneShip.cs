@@ -26,7 +26,7 @@ namespace Valvator.Example
             Ship = SceneBuilder.Node("PlayerShip");
             Ship.Add<SpawnedObject>();
             Ship.Add<ShipController>();
-            Ship.Add<CharacterStateBase>();
+            Ship.Add<CharacterStateBase>().Wire("characterName", "Example Ship").Wire("classification", "Player Ship").Wire("size", 60f);
             Ship.Add<CharacterHealthBase>();
             Ship.Add<DetectableObject>();
             Ship.Add<ShipSetup>();
