@@ -3,6 +3,8 @@ using System.Globalization;
 using deVoid.Utils;
 using UnityEngine;
 using VALVATOR.CoreTypes.Messaging;
+using VALVATOR.NPCs;
+using VALVATOR.NPCs.Spawning;
 using VALVATOR.Ship.Inventory;
 
 namespace Valvator.Example
@@ -35,6 +37,8 @@ namespace Valvator.Example
             Signals.Get<InventoryState.InventorySlotAndItemChangedSignal>().AddListener((_, slot) => Debug.Log($"[Example] Inventory {slot.id}: {slot.quantity}/{slot.capacity}"));
             Signals.Get<SystemHealthPercentChangedSignal>().AddListener((_, system, percent) => Debug.Log($"[Example] {system} health: {percent:P0}"));
             Signals.Get<MusicAlbumChangedSignal>().AddListener((_, album) => Debug.Log($"[Example] Music album: {album}"));
+            Signals.Get<CharacterMotionStateChangedSignal>().AddListener((id, state) => Debug.Log($"[Example] NPC {id} {(CharacterMotionStateEnum)state} at {SpawnedObject.GetSpawnedObjectById(id)?.transform.position}"));
+            Signals.Get<CharacterDespawnedSignal>().AddListener(id => Debug.Log($"[Example] NPC {id} despawned"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
         }
     }

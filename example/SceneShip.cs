@@ -28,6 +28,7 @@ namespace Valvator.Example
             Ship.Add<ShipController>();
             Ship.Add<CharacterStateBase>();
             Ship.Add<CharacterHealthBase>();
+            Ship.Add<NpcAffiliationState>();
             Ship.Add<DetectableObject>();
             Ship.Add<ShipSetup>();
             Ship.Add<AlertsState>();

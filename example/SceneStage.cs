@@ -71,10 +71,14 @@ namespace Valvator.Example
             NpcPrefab.Add<DetectableObject>();
             var modelContainer = SceneBuilder.Node("ModelContainer", NpcPrefab.transform);
             var modelParent = SceneBuilder.Node("ModelParent", modelContainer.transform);
+            // The undrawn unit box that a model is fitted into before the character's size scales it.
+            var boundingBox = modelParent.Child<MeshRenderer>("BoundingBox");
+            boundingBox.enabled = false;
             NpcPrefab.Add<ModelPositionSmoother>().Wire("modelContainer", modelContainer.transform);
-            NpcPrefab.Add<VisualEffectScaler>();
-            NpcPrefab.Add<DelayedTrailRendererStarter>();
-            NpcPrefab.Add<CharacterModelLoader>().Wire("modelParent", modelParent.transform).Wire("boundingObject", modelParent);
+            // On the container, which the model's trails stay under once it is detached.
+            modelContainer.Add<VisualEffectScaler>();
+            modelContainer.Add<DelayedTrailRendererStarter>();
+            NpcPrefab.Add<CharacterModelLoader>().Wire("modelParent", modelParent.transform).Wire("boundingObject", boundingBox.gameObject);
             SceneBuilder.Complete(motion);
         }
 

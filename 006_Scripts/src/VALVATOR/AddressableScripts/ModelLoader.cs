@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using deVoid.Utils;
 using UnityEngine;
 using VALVATOR.CoreTypes.Messaging;
 
 namespace VALVATOR.AddressableScripts
 {
-    // Answers model requests. No art ships with the project: every model is a blank placeholder object.
+    // Answers model requests with the model prefab of that name; no art ships with the project, so a model without
+    // a prefab is a blank placeholder object.
     public class ModelLoader : MonoBehaviour
     {
+        [SerializeField] private List<GameObject> models = new();
+
         private void Awake()
         {
             Signals.Get<RequestModelSignal>().AddListener(OnModelRequested);
@@ -18,9 +22,15 @@ namespace VALVATOR.AddressableScripts
             Signals.Get<RequestModelSignal>().RemoveListener(OnModelRequested);
         }
 
-        // The requester instantiates its own copy; the template goes at the end of the frame.
+        // The requester instantiates its own copy; a placeholder template goes at the end of the frame.
         private void OnModelRequested(string model, Action<GameObject> callback)
         {
+            var prefab = models.Find(m => m != null && m.name == model);
+            if (prefab != null)
+            {
+                callback?.Invoke(prefab);
+                return;
+            }
             var placeholder = new GameObject(model);
             callback?.Invoke(placeholder);
             Destroy(placeholder);

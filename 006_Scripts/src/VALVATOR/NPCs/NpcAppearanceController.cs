@@ -20,8 +20,13 @@ namespace VALVATOR.NPCs
         public List<MeshRenderer> ExcludeFromBounds => excludeFromBounds;
         public List<Transform> LaunchPoints => launchPoints;
 
+        // A style the model has no trails for leaves its trails as they are.
         public void SetTrailGradient(string exhaustStyle)
         {
+            if (exhaustStyle == null || !trailsByExhaustStyle.ContainsKey(exhaustStyle))
+            {
+                return;
+            }
             foreach (var (style, trails) in trailsByExhaustStyle)
             {
                 trails.ForEach(trail => trail.enabled = style == exhaustStyle);

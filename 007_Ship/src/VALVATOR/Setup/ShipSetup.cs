@@ -43,6 +43,7 @@ namespace VALVATOR.Setup
             }
 
             spawnedObject.AssignId(shipId);
+            spawnedObject.NpcAffiliationState.Labels.Add(GeneralConstants.PlayerShipLabel);
             crewStationState.Initialize(config.crewStations);
             controlCenterState.Initialize(config.controlCenter, config.crewStations);
             inventoryState.Initialize(config.inventory);
