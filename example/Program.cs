@@ -3,6 +3,8 @@ using System.Globalization;
 using deVoid.Utils;
 using UnityEngine;
 using VALVATOR.CoreTypes.Messaging;
+using VALVATOR.NPCs;
+using VALVATOR.NPCs.Spawning;
 using VALVATOR.Ship.Inventory;
 
 namespace Valvator.Example
@@ -41,6 +43,8 @@ namespace Valvator.Example
             Signals.Get<RepairSpeedChangedSignal>().AddListener((_, speed) => Debug.Log($"[Example] Repair speed: {speed}"));
             Signals.Get<MusicAlbumChangedSignal>().AddListener((_, album) => Debug.Log($"[Example] Music album: {album}"));
             Signals.Get<VolumeChangedSignal>().AddListener((_, parameter, volume) => Debug.Log($"[Example] Volume {parameter}: {volume}"));
+            Signals.Get<CharacterMotionStateChangedSignal>().AddListener((id, state) => Debug.Log($"[Example] NPC {id} {(CharacterMotionStateEnum)state} at {SpawnedObject.GetSpawnedObjectById(id)?.transform.position}"));
+            Signals.Get<CharacterDespawnedSignal>().AddListener(id => Debug.Log($"[Example] NPC {id} despawned"));
             Signals.Get<ControlCenterProgressChangedSignal>().AddListener((_, progress) => Debug.Log($"[Example] Special procedure progress: {progress:P0}"));
             Signals.Get<CharacterNameChangedSignal>().AddListener((id, name) => Debug.Log($"[Example] Character {id} name: {name}"));
             Signals.Get<AmmoChangedSignal>().AddListener((_, launcher, ammo) => Debug.Log($"[Example] Launcher {launcher} ammo: {ammo}"));
