@@ -183,6 +183,7 @@ namespace Valvator.Tests
             }
             var frigate = JObject.Parse(File.ReadAllText(Path.Combine(dir, "Characters/Frigate.json")));
             frigate["behavior"]["onRamArrivedOther"] = JObject.FromObject(new { cueCardIds = new[] { "RamArrived" } });
+            frigate["behavior"]["RamArrivedCooldown"] = 0;
             Write(dir, "Characters/Frigate.json", frigate.ToString());
 
             var scene = Scene.Build(dir, "Demo");
