@@ -12,9 +12,6 @@ namespace Mirror
         /// <summary>True once this object has started on the (host's) server.</summary>
         public bool isServer => ServerStarted && NetworkServer.active;
 
-        /// <summary>True once this object has started on the host's local client.</summary>
-        public bool isClient => ClientStarted && NetworkClient.active;
-
         public virtual void OnStartServer() { }
 
         public virtual void OnStartClient() { }

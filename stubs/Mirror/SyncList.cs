@@ -92,8 +92,6 @@ namespace Mirror
 
         public void CopyTo(T[] array, int arrayIndex) => _items.CopyTo(array, arrayIndex);
 
-        public List<T>.Enumerator GetEnumerator() => _items.GetEnumerator();
-
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => _items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();

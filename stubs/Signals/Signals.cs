@@ -48,9 +48,6 @@ namespace deVoid.Utils
 
         public string Hash => GetType().FullName;
 
-        /// <summary>Whether any handler listens (host-side helper, not deVoid's).</summary>
-        public bool HasListeners => _callbacks.Count > 0;
-
         public void AddListener(TDelegate handler)
         {
             if (!_callbacks.Contains(handler))

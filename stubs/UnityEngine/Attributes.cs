@@ -45,8 +45,7 @@ namespace UnityEngine
 
     public enum RuntimeInitializeLoadType
     {
-        AfterSceneLoad = 0,
-        BeforeSceneLoad = 1
+        AfterSceneLoad = 0
     }
 
     /// <summary>Marks a static method to run at start-up; the host runs them through Engine.RunAfterSceneLoad.</summary>

@@ -10,8 +10,6 @@ namespace UnityEngine
     public enum AudioType
     {
         UNKNOWN = 0,
-        MPEG = 13,
-        OGGVORBIS = 14,
         WAV = 20
     }
 
@@ -123,25 +121,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The playback position in the clip, in seconds.</summary>
-        public float time
-        {
-            get
-            {
-                if (m_Clip == null)
-                {
-                    return 0f;
-                }
-                float position = isPlaying ? RawPosition() : _startPosition;
-                return m_Loop && m_Clip.length > 0f ? position % m_Clip.length : Mathf.Min(position, m_Clip.length);
-            }
-            set
-            {
-                _startPosition = Mathf.Max(0f, value);
-                _startTime = Time.time;
-            }
-        }
-
         /// <summary>Plays the clip from the current position (the start, unless time was set or it was paused).</summary>
         public void Play()
         {
@@ -168,15 +147,6 @@ namespace UnityEngine
             _playing = false;
             _paused = false;
             _startPosition = 0f;
-        }
-
-        public void Pause()
-        {
-            if (isPlaying)
-            {
-                Rebase();
-                _paused = true;
-            }
         }
 
         internal override void RaiseDisable()

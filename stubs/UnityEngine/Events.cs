@@ -19,8 +19,6 @@ namespace UnityEngine.Events
         // Removes every registration of the listener (a delegate to the same method on the same target).
         protected void Remove(Delegate listener) => _listeners.RemoveAll(l => l.Equals(listener));
 
-        public void RemoveAllListeners() => _listeners.Clear();
-
         // Listeners added or removed while the event runs take effect from the next call.
         protected Delegate[] Snapshot() => _listeners.ToArray();
     }

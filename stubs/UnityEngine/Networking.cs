@@ -24,7 +24,6 @@ namespace UnityEngine.Networking
             InProgress = 0,
             Success = 1,
             ConnectionError = 2,
-            ProtocolError = 3,
             DataProcessingError = 4
         }
 
@@ -40,7 +39,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public bool isDone => _operation != null && _operation.isDone;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

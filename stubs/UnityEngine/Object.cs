@@ -13,20 +13,13 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode
     {
-        None = 0,
-        InstanceID = 1
+        None = 0
     }
 
     public enum FindObjectsInactive
     {
         Exclude = 0,
         Include = 1
-    }
-
-    public enum HideFlags
-    {
-        None = 0,
-        HideAndDontSave = 61
     }
 
     public class Object
@@ -43,10 +36,6 @@ namespace UnityEngine
             get => _name;
             set => _name = value;
         }
-
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => _instanceId;
 
         public override string ToString() => $"{name} ({GetType().Name})";
 
@@ -139,10 +128,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
@@ -182,15 +167,7 @@ namespace UnityEngine
             return original is GameObject ? (T)(Object)clone : (T)map[original];
         }
 
-        public static Object Instantiate(Object original, Transform parent) => Instantiate<Object>(original, parent, false);
-
-        public static T FindObjectOfType<T>() where T : class => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
-
         public static T FindFirstObjectByType<T>() where T : class => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
-
-        public static T FindAnyObjectByType<T>() where T : class => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
-
-        public static T[] FindObjectsOfType<T>() where T : class => FindObjectsByType<T>(FindObjectsSortMode.None);
 
         public static T[] FindObjectsByType<T>() where T : class => FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
 
@@ -219,11 +196,6 @@ namespace UnityEngine
             }
             return result.ToArray();
         }
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 
     public sealed class GameObject : Object
@@ -258,8 +230,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy => _activeSelf && !Destroyed && (transform.parent == null ? !IsAsset : transform.parent.gameObject.activeInHierarchy);
@@ -282,8 +252,6 @@ namespace UnityEngine
             Components.Add(component);
             return component;
         }
-
-        public bool CompareTag(string value) => tag == value;
 
         public void SetActive(bool value)
         {
@@ -395,12 +363,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => Components.Where(c => !c.Destroyed).OfType<T>().ToArray();
 
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -440,16 +402,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var result = new List<T>();
-            for (var t = transform; t != null; t = t.parent)
-            {
-                result.AddRange(t.gameObject.GetComponents<T>());
-            }
-            return result.ToArray();
-        }
-
         /// <summary>Delivers a message by name to every MonoBehaviour of this object, as the engine does (e.g. OnCollisionEnter).</summary>
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -466,8 +418,6 @@ namespace UnityEngine
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
             }
         }
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 
         public static GameObject Find(string name) => All.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 
@@ -541,8 +491,7 @@ namespace UnityEngine
 
     public enum SendMessageOptions
     {
-        RequireReceiver = 0,
-        DontRequireReceiver = 1
+        RequireReceiver = 0
     }
 
     public class Component : Object
@@ -567,23 +516,11 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get => _gameObject.tag;
-            set => _gameObject.tag = value;
-        }
-
-        public bool CompareTag(string value) => _gameObject.CompareTag(value);
-
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => _gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => _gameObject.SendMessage(methodName, value, options);
 
         internal virtual void DestroyNow()
@@ -686,19 +623,6 @@ namespace UnityEngine
             }
         }
 
-        public static void print(object message) => Debug.Log(message);
-
-        public void Invoke(string methodName, float time)
-        {
-            Engine.At(Time.time + time, () =>
-            {
-                if (this)
-                {
-                    Invoke(methodName, null);
-                }
-            });
-        }
-
         internal void EnsureAwake()
         {
             if (Awoken)
@@ -796,34 +720,4 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DisallowMultipleComponent : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public RequireComponent(Type requiredComponent) { }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DefaultExecutionOrder : Attribute
-    {
-        public DefaultExecutionOrder(int order) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute
-    {
-        public string fileName { get; set; }
-        public string menuName { get; set; }
-        public int order { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class AddComponentMenu : Attribute
-    {
-        public AddComponentMenu(string menuName) { }
-    }
 }
