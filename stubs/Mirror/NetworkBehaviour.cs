@@ -1,4 +1,4 @@
-// Stand-in for Mirror's NetworkBehaviour (host mode): isServer/isClient once the object has started on the host,
+// Stand-in for Mirror's NetworkBehaviour (host mode): isServer once the object has started on the host,
 // OnStartServer then OnStartClient. A network object that becomes active after the host started starts by itself.
 using UnityEngine;
 
@@ -7,7 +7,6 @@ namespace Mirror
     public abstract class NetworkBehaviour : MonoBehaviour
     {
         internal bool ServerStarted;
-        internal bool ClientStarted;
 
         /// <summary>True once this object has started on the (host's) server.</summary>
         public bool isServer => ServerStarted && NetworkServer.active;

@@ -75,7 +75,6 @@ namespace Mirror
             }
             foreach (var b in fresh.Where(b => b))
             {
-                b.ClientStarted = true;
                 var hooks = HooksOf(b.GetType());
                 if (hooks.Length > 0)
                 {

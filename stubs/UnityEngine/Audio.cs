@@ -71,7 +71,6 @@ namespace UnityEngine
         [SerializeField] private bool m_Loop;
 
         private bool _playing;
-        private bool _paused;
         private float _startTime;
         private float _startPosition;
 
@@ -107,21 +106,21 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Playing, not paused, and (unless looping) not yet past the clip's end in engine time.</summary>
+        /// <summary>Playing and (unless looping) not yet past the clip's end in engine time.</summary>
         public bool isPlaying
         {
             get
             {
-                if (_playing && !_paused && !m_Loop && (m_Clip == null || RawPosition() >= m_Clip.length))
+                if (_playing && !m_Loop && (m_Clip == null || RawPosition() >= m_Clip.length))
                 {
                     _playing = false;
                     _startPosition = 0f;
                 }
-                return _playing && !_paused;
+                return _playing;
             }
         }
 
-        /// <summary>Plays the clip from the current position (the start, unless time was set or it was paused).</summary>
+        /// <summary>Plays the clip from the current position (the start, unless time was set).</summary>
         public void Play()
         {
             if (!isActiveAndEnabled)
@@ -133,19 +132,17 @@ namespace UnityEngine
             {
                 return;
             }
-            if (_playing && !_paused)
+            if (_playing)
             {
                 _startPosition = 0f;
             }
             _playing = true;
-            _paused = false;
             _startTime = Time.time;
         }
 
         public void Stop()
         {
             _playing = false;
-            _paused = false;
             _startPosition = 0f;
         }
 
@@ -155,12 +152,12 @@ namespace UnityEngine
             Stop();
         }
 
-        private float RawPosition() => _paused ? _startPosition : _startPosition + (Time.time - _startTime) * Mathf.Abs(m_Pitch);
+        private float RawPosition() => _startPosition + (Time.time - _startTime) * Mathf.Abs(m_Pitch);
 
         // Folds the time played so far into the start position, so a pitch change applies from now on.
         private void Rebase()
         {
-            if (_playing && !_paused)
+            if (_playing)
             {
                 _startPosition = RawPosition();
                 _startTime = Time.time;
