@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using deVoid.Utils;
 using TMPro;
@@ -162,8 +163,10 @@ namespace Valvator.Tests
             Assert.Equal(4f, Widget<Slider>(GizmoType.SliderA, "slider").maxValue);
             Assert.Equal("PUMPS", Text((Component)ui.Peek("flipSwitchGizmoA"), "labelText"));
             Assert.Equal("Seal", Text((Component)ui.Peek("hexButtonGizmoB"), "titleText"));
-            Assert.True(Engine.RunUntil(() => new[] { Widget<Image>(GizmoType.HexButtonA, "iconImage"), Widget<Image>(GizmoType.HexButtonB, "iconImage"),
-                (Image)ui.Peek("systemImage") }.All(i => i.sprite != null), 5f));
+            var images = new[] { Widget<Image>(GizmoType.HexButtonA, "iconImage"), Widget<Image>(GizmoType.HexButtonB, "iconImage"), (Image)ui.Peek("systemImage") };
+            Assert.True(Engine.RunUntil(() => images.All(i => i.sprite != null), 5f));
+            Assert.Equal(new[] { "ButtonA", "ButtonB", "ControlCenterSystem" }.Select(f => File.ReadAllBytes(Path.Combine(Paths.ContentPack, "Images", f + ".png"))),
+                images.Select(i => i.sprite.texture.EncodeToPNG()));
 
             Assert.Equal("STABILIZE CORE", Text(ui, "procedureTitleText"));
             Assert.True(((GameObject)ui.Peek("specialProcedureContainer")).activeSelf);

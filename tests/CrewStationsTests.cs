@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -162,28 +163,83 @@ namespace Valvator.Tests
         [Fact]
         public void ImagesAreLoadedFromTheContentPackAndSentToTheAskingClient()
         {
-            using var log = Start("Demo");
-            Engine.Step(3);
-            Assert.Equal(64, Station("Operations").stationSelectionSprite.texture.width);
-            Assert.NotNull(Station("Helm").stationSelectionSprite);
-            Assert.True(log.Has("for station 'Viewscreen' but no station selection image path is set."));
+            // The header image is a 96 x 96 noise PNG over 16 KB: it goes in several chunks, one a frame, and arrives last.
+            var pack = Paths.CopyContentPack("CrewStationsTestsPack");
+            File.WriteAllBytes(Path.Combine(pack, "Images", "Header.png"), NoisePng(96));
+            try
+            {
+                using var log = new LogCapture();
+                Scene.Build(pack, "Demo");
+                Engine.Step(3);
+                Assert.Equal(64, Station("Operations").stationSelectionSprite.texture.width);
+                Assert.NotNull(Station("Helm").stationSelectionSprite);
+                Assert.True(log.Has("for station 'Viewscreen' but no station selection image path is set."));
 
-            var images = new List<string>();
-            Signals.Get<HeaderImageChangedSignal>().AddListener((id, sprite) => images.Add($"header {id} {sprite.texture.width}"));
-            Signals.Get<LoginImageChangedSignal>().AddListener((id, sprite) => images.Add($"login {id} {sprite.texture.width}"));
-            Signals.Get<ModuleIconChangedSignal>().AddListener((id, transferId, sprite) => images.Add($"icon {id} {transferId} {sprite.texture.width}"));
-            var icon = Guid.NewGuid();
-            Signals.Get<RequestHeaderImageCommandSignal>().Dispatch(1, "Operations", null);
-            Signals.Get<RequestLoginImageCommandSignal>().Dispatch(1, "Helm", null);
-            Signals.Get<RequestModuleIconCommandSignal>().Dispatch(1, ("Images/Ship.png", icon), null);
-            Signals.Get<RequestModuleIconCommandSignal>().Dispatch(1, ("Images/Missing.png", Guid.NewGuid()), null);
-            Signals.Get<RequestHeaderImageCommandSignal>().Dispatch(1, "Viewscreen", null);
-            Engine.Step(3);
+                var images = new List<string>();
+                var pictures = new List<byte[]>();
+                void Seen(string text, Sprite sprite)
+                {
+                    images.Add($"{text} {sprite.texture.width}");
+                    pictures.Add(sprite.texture.EncodeToPNG());
+                }
+                Signals.Get<HeaderImageChangedSignal>().AddListener((id, sprite) => Seen($"header {id}", sprite));
+                Signals.Get<LoginImageChangedSignal>().AddListener((id, sprite) => Seen($"login {id}", sprite));
+                Signals.Get<ModuleIconChangedSignal>().AddListener((id, transferId, sprite) => Seen($"icon {id} {transferId}", sprite));
+                var icon = Guid.NewGuid();
+                Signals.Get<RequestHeaderImageCommandSignal>().Dispatch(1, "Operations", null);
+                Signals.Get<RequestLoginImageCommandSignal>().Dispatch(1, "Helm", null);
+                Signals.Get<RequestModuleIconCommandSignal>().Dispatch(1, ("Images/Ship.png", icon), null);
+                Signals.Get<RequestModuleIconCommandSignal>().Dispatch(1, ("Images/Missing.png", Guid.NewGuid()), null);
+                Signals.Get<RequestHeaderImageCommandSignal>().Dispatch(1, "Viewscreen", null);
+                Engine.Step(2);
+                Assert.Equal(new[] { "login 1 64", $"icon 1 {icon} 64" }, images);
+                Engine.Step(2);
 
-            Assert.Equal(new[] { "header 1 64", "login 1 64", $"icon 1 {icon} 64" }, images);
-            Assert.True(log.Has("[CrewStationSpriteLoader] Sprite file not found:"));
-            Assert.True(log.Has("for station 'Viewscreen' but no header image path is set."));
-            Assert.Empty(log.Errors);
+                Assert.Equal(new[] { "login 1 64", $"icon 1 {icon} 64", "header 1 96" }, images);
+                Assert.Equal(new[] { "Login", "Ship", "Header" }.Select(f => File.ReadAllBytes(Path.Combine(pack, "Images", f + ".png"))), pictures);
+                Assert.True(log.Has("[CrewStationSpriteLoader] Sprite file not found:"));
+                Assert.True(log.Has("for station 'Viewscreen' but no header image path is set."));
+                Assert.Empty(log.Errors);
+            }
+            finally
+            {
+                Directory.Delete(pack, true);
+            }
+        }
+
+        // A real PNG of random RGBA pixels (noise does not compress, so the file stays larger than its pixels).
+        private static byte[] NoisePng(int size)
+        {
+            var pixels = new byte[size * (size * 4 + 1)];
+            new System.Random(7).NextBytes(pixels);
+            for (var row = 0; row < size; row++)
+            {
+                pixels[row * (size * 4 + 1)] = 0;
+            }
+            using var compressed = new MemoryStream();
+            using (var zlib = new System.IO.Compression.ZLibStream(compressed, System.IO.Compression.CompressionLevel.Optimal))
+            {
+                zlib.Write(pixels);
+            }
+            var header = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(header, size);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), size);
+            header[8] = 8;
+            header[9] = 6;
+            using var png = new MemoryStream();
+            png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
+            foreach (var (type, data) in new[] { ("IHDR", header), ("IDAT", compressed.ToArray()), ("IEND", Array.Empty<byte>()) })
+            {
+                var chunk = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+                var crc = ~chunk.Aggregate(~0u, (c, b) => Enumerable.Range(0, 8).Aggregate(c ^ b, (v, _) => (v >> 1) ^ (0xEDB88320u & (0u - (v & 1)))));
+                var length = new byte[4];
+                BinaryPrimitives.WriteInt32BigEndian(length, data.Length);
+                png.Write(length);
+                png.Write(chunk);
+                BinaryPrimitives.WriteUInt32BigEndian(length, crc);
+                png.Write(length);
+            }
+            return png.ToArray();
         }
 
         [Fact]

@@ -42,8 +42,7 @@ namespace Valvator.Tests
         [Fact]
         public void CatalogueLoadsAtStartAnswersQueuedRequestsValidatesAndWritesStubs()
         {
-            var pack = Path.Combine(Path.GetTempPath(), "InventoryTestsPack");
-            CopyDirectory(Paths.ContentPack, pack);
+            var pack = Paths.CopyContentPack("InventoryTestsPack");
             File.WriteAllText(Path.Combine(pack, "Inventory", "Nameless.json"), "{\"id\":\"\",\"label\":\"Nameless\"}");
             File.WriteAllText(Path.Combine(pack, "Inventory", "Junk.json"), "{\"id\":\"Junk\",\"blueprint\":[{\"id\":\"Nothing\",\"quantity\":1}]}");
             try
@@ -172,6 +171,7 @@ namespace Valvator.Tests
             Signals.Get<RequestInventoryIconSpriteSignal>().Dispatch(1, "Torpedo");
             Assert.True(Engine.RunUntil(() => Slots["Torpedo"].item.icon != null, 1f));
             Assert.Equal("Torpedo", Slots["Torpedo"].item.label);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Paths.ContentPack, "Images", "Torpedo.png")), Slots["Torpedo"].item.icon.texture.EncodeToPNG());
             Assert.Contains(Slots["Torpedo"].item.icon, icons);
         }
 
@@ -189,16 +189,6 @@ namespace Valvator.Tests
             Run("Weapons.FireWeapon", "{\"targetId\":2,\"launcherId\":\"Forward\"}");
             Assert.True(log.Has("No ammo for weapon Torpedo"));
             Assert.Equal(0, Q("Torpedo"));
-        }
-
-        private static void CopyDirectory(string from, string to)
-        {
-            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
         }
     }
 }

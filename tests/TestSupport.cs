@@ -16,6 +16,19 @@ namespace Valvator.Tests
 
         public static string ContentPack => Path.Combine(Root, "ContentPack");
 
+        // A copy of the content pack in the temp folder, for a test that changes its files.
+        public static string CopyContentPack(string name)
+        {
+            var pack = Path.Combine(Path.GetTempPath(), name);
+            foreach (var file in Directory.GetFiles(ContentPack, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(pack, Path.GetRelativePath(ContentPack, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+            return pack;
+        }
+
         private static string FindRoot()
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);

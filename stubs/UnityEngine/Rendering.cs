@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's textures, sprites, renderers, camera, canvas, RectTransformUtility and Gizmos: state
-// holders, nothing is drawn. A texture takes its size from a PNG header (ImageConversion.LoadImage); other image
-// formats are refused. Camera and RectTransformUtility do the real screen-to-world ray and rectangle math.
+// holders, nothing is drawn. A texture takes its size from a PNG header (ImageConversion.LoadImage) and keeps the PNG
+// data, which ImageConversion.EncodeToPNG gives back; other image formats are refused. Camera and
+// RectTransformUtility do the real screen-to-world ray and rectangle math.
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +21,8 @@ namespace UnityEngine
             this.height = height;
         }
 
+        internal byte[] png;
+
         internal void Resize(int newWidth, int newHeight)
         {
             width = newWidth;
@@ -29,7 +32,7 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-        /// <summary>Reads the image size from PNG data and gives it to the texture; returns false for other data.</summary>
+        /// <summary>Gives the texture the PNG data and its image size; returns false for other data.</summary>
         public static bool LoadImage(this Texture2D tex, byte[] data)
         {
             byte[] signature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
@@ -39,8 +42,12 @@ namespace UnityEngine
                 return false;
             }
             tex.Resize(ReadBigEndian(data, 16), ReadBigEndian(data, 20));
+            tex.png = data;
             return true;
         }
+
+        /// <summary>The PNG data that the texture was loaded from.</summary>
+        public static byte[] EncodeToPNG(this Texture2D tex) => tex.png;
 
         private static int ReadBigEndian(byte[] data, int offset) => (data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3];
     }

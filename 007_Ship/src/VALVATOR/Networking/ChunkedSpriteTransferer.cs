@@ -57,13 +57,14 @@ namespace VALVATOR.Networking
             OnTransferCompleted?.Invoke(transferId, requesterId, Decode(chunks.SelectMany(received => received).ToArray()));
         }
 
-        // Texture size, sprite rect, pivot and pixels per unit: the data the engine's texture holds.
+        // The texture's PNG image, then the sprite rect, pivot and pixels per unit.
         private static byte[] Encode(Sprite sprite)
         {
             using var stream = new MemoryStream();
             using var writer = new BinaryWriter(stream);
-            writer.Write(sprite.texture.width);
-            writer.Write(sprite.texture.height);
+            var png = sprite.texture.EncodeToPNG();
+            writer.Write(png.Length);
+            writer.Write(png);
             var rect = sprite.rect;
             foreach (var value in new[] { rect.x, rect.y, rect.width, rect.height, sprite.pivot.x / rect.width, sprite.pivot.y / rect.height, sprite.pixelsPerUnit })
             {
@@ -77,7 +78,8 @@ namespace VALVATOR.Networking
         private static Sprite Decode(byte[] data)
         {
             using var reader = new BinaryReader(new MemoryStream(data));
-            var texture = new Texture2D(reader.ReadInt32(), reader.ReadInt32());
+            var texture = new Texture2D(2, 2);
+            texture.LoadImage(reader.ReadBytes(reader.ReadInt32()));
             var rect = new Rect(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
             var pivot = new Vector2(reader.ReadSingle(), reader.ReadSingle());
             return Sprite.Create(texture, rect, pivot, reader.ReadSingle());
