@@ -26,10 +26,10 @@ namespace Valvator.Tests
         private static CrewStationDetails Station(string name) => Stations.GetStationDetailsByName(name);
 
         // Starts the example on the CrewStationsDemo script; the script's first card runs on the first frame.
-        private static LogCapture Start(string scriptId = "CrewStationsDemo")
+        private static LogCapture Start(string scriptId = "CrewStationsDemo", string contentPack = null)
         {
             var log = new LogCapture();
-            Scene.Build(Paths.ContentPack, scriptId);
+            Scene.Build(contentPack ?? Paths.ContentPack, scriptId);
             return log;
         }
 
@@ -168,8 +168,7 @@ namespace Valvator.Tests
             File.WriteAllBytes(Path.Combine(pack, "Images", "Header.png"), NoisePng(96));
             try
             {
-                using var log = new LogCapture();
-                Scene.Build(pack, "Demo");
+                using var log = Start("Demo", pack);
                 Engine.Step(3);
                 Assert.Equal(64, Station("Operations").stationSelectionSprite.texture.width);
                 Assert.NotNull(Station("Helm").stationSelectionSprite);
