@@ -184,24 +184,18 @@ namespace Valvator.Tests
         [InlineData("Covers", "[Music] No music found in album: Covers")]
         public void AnAlbumOutsideMissingOrEmptyEndsInItsErrorAndTheMusicPlaysOn(string album, string error)
         {
-            var covers = Path.Combine(Paths.ContentPack, "Audio", "Music", "Covers");
-            Directory.CreateDirectory(covers);
-            File.WriteAllText(Path.Combine(covers, "cover.txt"), "");
-            try
-            {
-                using var log = new LogCapture();
-                Scene.Build(Paths.ContentPack, "Demo");
-                var music = Scene.Get<MusicController>();
-                Engine.RunFor(0.5f);
-                Cue("Audio.SetMusicAlbum", new { Album = album });
-                Engine.Step(2);
-                Assert.True(log.Has(error));
-                Assert.True(((AudioSource)music.Peek("audioSourceA")).isPlaying);
-            }
-            finally
-            {
-                Directory.Delete(covers, true);
-            }
+            var pack = Paths.CopyContentPack("AudioTestsPack");
+            Directory.CreateDirectory(Path.Combine(pack, "Audio", "Music", "Covers"));
+            File.WriteAllText(Path.Combine(pack, "Audio", "Music", "Covers", "cover.txt"), "");
+            using var log = new LogCapture();
+            Scene.Build(pack, "Demo");
+            var music = Scene.Get<MusicController>();
+            Engine.RunFor(0.5f);
+            Cue("Audio.SetMusicAlbum", new { Album = album });
+            Engine.Step(2);
+            Assert.True(log.Has(error));
+            Assert.True(((AudioSource)music.Peek("audioSourceA")).isPlaying);
+            Assert.True(Engine.RunUntil(() => ((AudioSource)music.Peek("audioSourceB")).isPlaying, 5f));
         }
     }
 }

@@ -74,9 +74,10 @@ namespace VALVATOR.Audio
                 return;
             }
 
-            songsInAlbum = GetMusicFromAlbum(albumPath);
-            if (songsInAlbum.Count > 0)
+            var songs = GetMusicFromAlbum(albumPath);
+            if (songs.Count > 0)
             {
+                songsInAlbum = songs;
                 songsInAlbum.Shuffle();
                 PlayAlbum();
             }
