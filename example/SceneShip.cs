@@ -11,6 +11,7 @@ using VALVATOR.Ship.Alerts;
 using VALVATOR.Ship.CrewStations;
 using VALVATOR.Ship.CrewStations.Repairs;
 using VALVATOR.Ship.Defense;
+using VALVATOR.Ship.Helm;
 using VALVATOR.Ship.Inventory;
 using VALVATOR.Ship.Shared;
 using VALVATOR.Ship.Systems;
@@ -67,6 +68,7 @@ namespace Valvator.Example
 
             Ship.Add<ShieldController>();
             Ship.Add<DefenseState>();
+            Ship.Add<HelmState>();
             Ship.Add<ShipDamageHandler>();
 
             var crews = new[] { "Alpha", "Bravo", "Charlie" }.Select(id => new RepairCrew().Wire("crewId", id)).ToArray();

@@ -15,6 +15,7 @@ using VALVATOR.FlightDirector.UI.Dashboard;
 using VALVATOR.NPCs;
 using VALVATOR.NPCs.Spawning;
 using VALVATOR.Scripting;
+using VALVATOR.Ship;
 using VALVATOR.Ship.Alerts;
 using VALVATOR.Ship.CrewStations.Repairs;
 using VALVATOR.Ship.Defense;
@@ -157,11 +158,13 @@ namespace Valvator.Tests
         {
             using var log = Start();
             var reorient = Scene.Get<FdReorientUi>();
+            var ship = Scene.Get<ShipController>().transform;
+            ship.rotation = Quaternion.Euler(20f, 70f, -30f);
             Click(reorient, "reorientButton");
             Assert.False(F<Button>(reorient, "reorientButton").interactable);
+            Assert.Equal(0f, Quaternion.Angle(Quaternion.Euler(0f, 70f, 0f), ship.rotation), 2);
             Engine.RunFor(2.1f);
             Assert.True(F<Button>(reorient, "reorientButton").interactable);
-            Assert.True(log.Has("No receiver for cue type 'Helm.Reorient'"));
 
             var comboBox = F<AutoCompleteComboBoxModified>(Scene.Get<FdMusicUi>(), "comboBox");
             Assert.Equal(new[] { "Ambient", "Battle" }, comboBox.AvailableOptions);

@@ -108,6 +108,7 @@ namespace VALVATOR.Scripting
             [CueType.DefenseEqualizeShields] = S<EqualizeShieldsCommandSignal>(),
             [CueType.DefenseSetDamageMultiplier] = S<SetDamageMultiplierCommandSignal>(),
             [CueType.CommunicationsSetMaxCommRange] = S<SetMaxCommRangeCommandSignal>(),
+            [CueType.HelmReorient] = I<ReorientCommandSignal>(),
 
             // A null sender is handed the caller's connection, as Mirror's weaver does for a Command.
             [CueType.CrewStationsSetConnected] = (id, d) => Signals.Get<SetCrewStationConnectedCommandSignal>().Dispatch(id, d, null),
