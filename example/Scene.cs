@@ -1,5 +1,4 @@
 using System.Linq;
-using Mirror;
 using UnityEngine;
 using VALVATOR.Config;
 using VALVATOR.Scripting;
@@ -45,7 +44,7 @@ namespace Valvator.Example
                 root.SetActive(true);
             }
             Engine.RunAfterSceneLoad(typeof(Cue).Assembly);
-            NetworkServer.StartHost();
+            scene.Stage.GetComponent<VALVATOR.Networking.ValvatorNetworkManager>().StartHost();
             return scene;
         }
 

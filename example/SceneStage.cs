@@ -17,10 +17,11 @@ namespace Valvator.Example
 {
     public sealed partial class Scene
     {
-        // The Stage scene: time, scripts, spawner and the content-pack loaders.
+        // The Stage scene: network manager, time, scripts, spawner and the content-pack loaders.
         private void BuildStage()
         {
             Stage = SceneBuilder.Node("Stage");
+            Stage.Add<VALVATOR.Networking.ValvatorNetworkManager>();
             Stage.Add<TimeState>();
             Stage.Add<ScriptUtility>();
             Stage.Add<CharacterSpawner>().Wire("npcPrefab", NpcPrefab);

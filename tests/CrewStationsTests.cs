@@ -91,16 +91,17 @@ namespace Valvator.Tests
             Assert.False(Stations.IsModuleLoggedIn("Reactor"));
 
             // A second crew client (connection 7) takes Operations, as its Command would arrive on the server.
-            Signals.Get<SetCrewStationConnectedCommandSignal>().Dispatch(1, "{\"station\":\"Operations\",\"value\":true}", new NetworkConnectionToClient(7));
+            var crew = new NetworkConnectionToClient(7);
+            Signals.Get<SetCrewStationConnectedCommandSignal>().Dispatch(1, "{\"station\":\"Operations\",\"value\":true}", crew);
             Run(CueType.CrewStationsSetLoggedIn, new { station = "Operations", value = true });
             Assert.Equal(7, Station("Operations").connectionId);
             Assert.All(new[] { "Reactor", "Repairs", "SynthesisLab" }, id => Assert.True(Stations.IsModuleLoggedIn(id)));
 
-            Signals.Get<ServerOnClientDisconnected>().Dispatch(7);
+            crew.Disconnect();
             Assert.False(Station("Operations").connected || Station("Operations").loggedIn);
             Assert.False(Stations.IsModuleLoggedIn("Reactor"));
             Assert.True(Station("Helm").loggedIn);
-            Signals.Get<ServerOnClientDisconnected>().Dispatch(0);
+            NetworkServer.localConnection.Disconnect();
             Assert.False(Station("Helm").connected || Station("Helm").loggedIn);
             Assert.True(Station("Viewscreen").connected);
         }

@@ -1,4 +1,5 @@
 // Stand-in for Mirror's connections: the host's local client is the one connection, with connectionId 0.
+// Disconnect drops a connection: the active NetworkManager's OnServerDisconnect runs for it.
 namespace Mirror
 {
     public abstract class NetworkConnection { }
@@ -11,6 +12,8 @@ namespace Mirror
         {
             connectionId = networkConnectionId;
         }
+
+        public void Disconnect() => NetworkManager.singleton?.OnServerDisconnect(this);
 
         public override string ToString() => $"connection({connectionId})";
     }
