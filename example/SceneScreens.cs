@@ -105,7 +105,7 @@ namespace Valvator.Example
         {
             var blip = Engine.CreatePrefab($"{blipType}Blip");
             blip.Add<RectTransform>();
-            blip.Add<SensorBlipUiBase>().Wire("blipType", blipType);
+            blip.Add<FdSensorBlipUi>().Wire("blipType", blipType);
             SceneBuilder.Complete(blip);
             return blip;
         }

@@ -211,7 +211,10 @@ namespace Valvator.Tests
             ColorUtility.TryParseHtmlString("#40FF40", out var green);
             Assert.Equal(green, outpost.Gradient.EffectGradient.Evaluate(0f));
             Assert.NotNull(Obj(3).NpcAppearanceState.SensorSprite);
-            Assert.Same(Obj(3).NpcAppearanceState.SensorSprite, outpost.Peek("assignedSprite"));
+            string Tip(SensorBlipUiBase blip) => blip.GetComponentInChildren<VALVATOR.UI.Tooltip>().Text;
+            Assert.Equal(((Sprite)null, "Unidentified Object"), (outpost.Image.sprite, Tip(outpost)));
+            Assert.NotNull(Obj(2).NpcAppearanceState.SensorSprite); // the Frigate, identified at 2 s
+            Assert.Equal((Obj(2).NpcAppearanceState.SensorSprite, "Frigate"), (blips[Obj(2)].Image.sprite, Tip(blips[Obj(2)])));
 
             ((Button)outpost.Peek("button")).OnPointerClick(new PointerEventData(null));
             Assert.Equal(3, Scene.Get<FdSensors>().SelectedObject.Id);
@@ -228,6 +231,9 @@ namespace Valvator.Tests
             Assert.Equal(new[] { "FRIGATE", "HOSTILE", "A raider frigate." }, new[] { Text("targetName"), Text("targetClassification"), Text("targetDescription") });
             Assert.False(Shown("unidentifiedObject"));
             Assert.True(Shown("deepScannedIndicator"));
+
+            Run("Character.SetIdentifiedBy", new { value = new[] { 1 } }, 3);
+            Assert.Equal((Obj(3).NpcAppearanceState.SensorSprite, "Outpost"), (outpost.Image.sprite, Tip(outpost)));
         }
     }
 }
