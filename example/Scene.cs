@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using VALVATOR.Config;
+using VALVATOR.Networking;
 using VALVATOR.Scripting;
 using Object = UnityEngine.Object;
 
@@ -44,7 +45,7 @@ namespace Valvator.Example
                 root.SetActive(true);
             }
             Engine.RunAfterSceneLoad(typeof(Cue).Assembly);
-            scene.Stage.GetComponent<VALVATOR.Networking.ValvatorNetworkManager>().StartHost();
+            scene.Stage.GetComponent<ValvatorNetworkManager>().StartHost();
             return scene;
         }
 

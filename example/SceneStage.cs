@@ -7,6 +7,7 @@ using VALVATOR.NPCs;
 using VALVATOR.NPCs.Combat;
 using VALVATOR.NPCs.Spawning;
 using VALVATOR.NPCs.Steering;
+using VALVATOR.Networking;
 using VALVATOR.Scripting;
 using VALVATOR.Setup;
 using VALVATOR.Ship.CrewStations;
@@ -21,7 +22,7 @@ namespace Valvator.Example
         private void BuildStage()
         {
             Stage = SceneBuilder.Node("Stage");
-            Stage.Add<VALVATOR.Networking.ValvatorNetworkManager>();
+            Stage.Add<ValvatorNetworkManager>();
             Stage.Add<TimeState>();
             Stage.Add<ScriptUtility>();
             Stage.Add<CharacterSpawner>().Wire("npcPrefab", NpcPrefab);

@@ -1,4 +1,4 @@
-// Stand-in for Mirror's connections: the host's local client is the one connection, with connectionId 0.
+// Stand-in for Mirror's connections: the host's local client is the connection with connectionId 0.
 // Disconnect drops a connection: the active NetworkManager's OnServerDisconnect runs for it.
 namespace Mirror
 {

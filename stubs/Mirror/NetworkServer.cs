@@ -39,7 +39,7 @@ namespace Mirror
 
         /// <summary>Starts the host: server and local client. Network objects in the scene (active ones) get
         /// OnStartServer, then all of them OnStartClient. Call after building the scene.</summary>
-        public static void StartHost()
+        internal static void StartHost()
         {
             if (active)
             {
