@@ -176,6 +176,8 @@ namespace Valvator.Tests
             Engine.RunFor(2f);
             Restrain(true);
             var stopped = Pos(frigate);
+            // A point given while restrained does not move it either.
+            Go(frigate, "GoToPoint", new Vector3(100000, 0, 3000));
             Engine.RunFor(3f);
             Assert.Equal(stopped, Pos(frigate));
             Restrain(false);

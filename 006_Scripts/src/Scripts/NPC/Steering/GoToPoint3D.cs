@@ -28,7 +28,7 @@ namespace VALVATOR.NPCs.Steering
             base.GoToPoint(newPoint);
 
             steerForPoint.TargetPoint = newPoint;
-            steerForPoint.enabled = true;
+            UpdateSteeringForCurrentState();
         }
 
         private void OnArrival(UnitySteer.Behaviors.Steering steering)
