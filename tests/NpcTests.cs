@@ -146,6 +146,17 @@ namespace Valvator.Tests
             Go(frigate, "Follow", target: station);
             Assert.True(Engine.RunUntil(() => Vector3.Distance(Pos(frigate), Pos(station)) < 60f, 15f));
 
+            // Protect follows as Follow does; TakeCover and AutoNav head for the point last given.
+            int dock = Spawn("Station", 100000);
+            var point = new Vector3(100000, 0, 500);
+            Go(frigate, "GoToPoint", point);
+            Go(frigate, "HoldPosition");
+            foreach (var (state, goal) in new[] { ("TakeCover", point), ("Protect", Pos(dock)), ("AutoNav", point) })
+            {
+                Go(frigate, state, target: dock);
+                Assert.True(Engine.RunUntil(() => Vector3.Distance(Pos(frigate), goal) < 60f, 15f), state);
+            }
+
             int raider = Spawn("Frigate", 0, 2500);
             Run("Character.SetNormalizedSpeed", new { value = 0 }, raider);
             Engine.RunFor(3f);

@@ -396,6 +396,7 @@ namespace VALVATOR.NPCs
                 switch (newState)
                 {
                     case CharacterMotionStateEnum.Follow:
+                    case CharacterMotionStateEnum.Protect:
                     case CharacterMotionStateEnum.AttackMotion:
                     case CharacterMotionStateEnum.Ram:
                         if (cue.Id.HasValue)

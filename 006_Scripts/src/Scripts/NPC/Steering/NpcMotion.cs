@@ -205,12 +205,15 @@ namespace VALVATOR.NPCs.Steering
                     Meander();
                     break;
                 case CharacterMotionStateEnum.Follow:
+                case CharacterMotionStateEnum.Protect:
                     FollowTarget(_npcMotionState.TargetId);
                     break;
                 case CharacterMotionStateEnum.AttackMotion:
                     AttackTarget(_npcMotionState.TargetId);
                     break;
                 case CharacterMotionStateEnum.GoToPoint:
+                case CharacterMotionStateEnum.TakeCover:
+                case CharacterMotionStateEnum.AutoNav:
                     GoToPoint(_npcMotionState.TargetPoint);
                     break;
                 case CharacterMotionStateEnum.Cue:
