@@ -80,7 +80,8 @@ namespace Valvator.Example
             // On the container, which the model's trails stay under once it is detached.
             modelContainer.Add<VisualEffectScaler>();
             modelContainer.Add<DelayedTrailRendererStarter>();
-            NpcPrefab.Add<CharacterModelLoader>().Wire("modelParent", modelParent.transform).Wire("boundingObject", boundingBox.gameObject);
+            NpcPrefab.Add<CharacterModelLoader>().Wire("modelParent", modelParent.transform).Wire("boundingObject", boundingBox.gameObject)
+                .Wire("audioPlayerPrefab", Engine.CreatePrefab("AudioPlayer").Add<AudioSource>().gameObject);
             SceneBuilder.Complete(motion);
         }
 

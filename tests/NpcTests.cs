@@ -266,6 +266,10 @@ namespace Valvator.Tests
             Assert.Equal(new[] { (frigate, false) }, alive);
             Assert.Contains($"{frigate} Explosion", sounds);
             var wreck = Pos(frigate);
+            // The model's death sounds play: the Frigate's initial one, then its final one.
+            bool Playing(string clip) => Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).Any(s => s.name.StartsWith("AudioPlayer") && s.isPlaying && s.clip.name == clip);
+            Assert.True(Engine.RunUntil(() => Playing("Explosion"), 0.5f));
+            Assert.True(Engine.RunUntil(() => Playing("Impact"), 1.5f));
             Engine.RunFor(2f);
             Assert.Equal(wreck, Pos(frigate));
         }

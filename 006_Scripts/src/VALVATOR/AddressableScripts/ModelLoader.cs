@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using deVoid.Utils;
 using UnityEngine;
 using VALVATOR.CoreTypes.Messaging;
+using VALVATOR.NPCs;
 
 namespace VALVATOR.AddressableScripts
 {
     // Answers model requests with the model prefab of that name; no art ships with the project, so a model without
-    // a prefab is a blank placeholder object.
+    // a prefab is a blank placeholder object whose NpcAppearanceController has nothing to draw.
     public class ModelLoader : MonoBehaviour
     {
         [SerializeField] private List<GameObject> models = new();
@@ -31,7 +32,7 @@ namespace VALVATOR.AddressableScripts
                 callback?.Invoke(prefab);
                 return;
             }
-            var placeholder = new GameObject(model);
+            var placeholder = new GameObject(model, typeof(NpcAppearanceController));
             callback?.Invoke(placeholder);
             Destroy(placeholder);
         }
