@@ -282,6 +282,7 @@ namespace Valvator.Tests
             var hull = Engine.CreatePrefab("Frigate");
             hull.Child<MeshRenderer>("Hull").transform.localScale = new Vector3(2, 1, 4);
             var trail = hull.Child<TrailRenderer>("Exhaust");
+            trail.widthMultiplier = 0.5f;
             hull.Add<NpcAppearanceController>().Wire("deathEffectPrefab", Engine.CreatePrefab("Explosion"))
                 .Wire("trailsByExhaustStyle", new SerializedDictionary<string, List<TrailRenderer>> { ["Ion"] = new() { trail } });
             var planet = Engine.CreatePrefab("Station");
@@ -297,12 +298,12 @@ namespace Valvator.Tests
             Assert.Null(container.parent);
             var model = container.GetComponentInChildren<NpcAppearanceController>();
             var exhaust = model.GetComponentInChildren<TrailRenderer>();
-            // Fitted to the unit box (by world boxes: the frigate has begun to turn), scaled by the size; trails as wide.
+            // Fitted to the unit box (by world boxes: the frigate has begun to turn), scaled by the size; trails half as wide.
             void AssertSize(float size)
             {
                 var hullSize = model.transform.Find("Hull").lossyScale;
                 Assert.InRange(hullSize.z, size, size * 1.03f);
-                Assert.Equal((hullSize.z / 2, hullSize.z / 4), (hullSize.x, exhaust.widthMultiplier));
+                Assert.Equal((hullSize.z / 2, hullSize.z / 8), (hullSize.x, exhaust.widthMultiplier));
             }
             AssertSize(40);
             Assert.False(exhaust.emitting);

@@ -75,7 +75,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
+        [field: SerializeField] public bool enabled { get; set; } = true;
 
         /// <summary>The mesh's bounds in local space; a renderer without a mesh stands for a unit cube.</summary>
         public Bounds localBounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
@@ -101,8 +101,8 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer
     {
-        public float widthMultiplier { get; set; } = 1f;
-        public bool emitting { get; set; } = true;
+        [field: SerializeField] public float widthMultiplier { get; set; } = 1f;
+        [field: SerializeField] public bool emitting { get; set; } = true;
     }
 
     public enum RenderMode

@@ -45,7 +45,7 @@ namespace UnityEngine
                     }
                 }
                 // Auto-properties marked [field: SerializeField] keep their backing field.
-                for (var t = type; t != null && t != typeof(object) && t.Assembly != typeof(Serializer).Assembly; t = t.BaseType)
+                for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
