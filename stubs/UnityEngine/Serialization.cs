@@ -29,27 +29,17 @@ namespace UnityEngine
                 }
                 var fields = new List<FieldInfo>();
                 // The stand-ins' own types (engine, UI, audio) serialize only the fields they mark [SerializeField].
+                // Auto-properties marked [field: SerializeField] keep their backing field.
                 for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 {
                     bool standIn = t.Assembly == typeof(Serializer).Assembly;
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute)))
+                        if (f.IsInitOnly || f.IsNotSerialized)
                         {
                             continue;
                         }
                         if ((f.IsPublic && !standIn) || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference)))
-                        {
-                            fields.Add(f);
-                        }
-                    }
-                }
-                // Auto-properties marked [field: SerializeField] keep their backing field.
-                for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-                {
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (f.IsDefined(typeof(SerializeField)) && f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute)))
                         {
                             fields.Add(f);
                         }
