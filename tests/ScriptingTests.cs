@@ -170,13 +170,7 @@ namespace Valvator.Tests
         {
             string[] probes = { "SpecialProcedureStarted", "SpecialProcedureCompleted", "ProcedureReward", "NpcSpawned", "CollisionDamage",
                 "RamArrived", "ShipDamageSoundEffect", "CameraShake", "BlowoutReactor", "DamageRandomSystem25" };
-            var dir = Directory.CreateTempSubdirectory("valvator-scripting-").FullName;
-            foreach (var file in Directory.GetFiles(Paths.ContentPack, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(dir, Path.GetRelativePath(Paths.ContentPack, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            var dir = Paths.CopyContentPack("ScriptingTestsPack");
             foreach (var id in probes)
             {
                 Write(dir, $"Scripting/CueCards/Custom/{id}.json", Card(id, "probe", id));
