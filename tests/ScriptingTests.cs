@@ -60,8 +60,10 @@ namespace Valvator.Tests
             ConfigLoadStatus reloaded = null;
             scripts.OnScriptsReloaded += s => reloaded = s;
             var load = ConfigManager.RequestScriptConfigLoad("NoSuchScript").AsTask();
-            Assert.True(Engine.RunUntil(() => load.IsCompleted, 5f));
+            var joined = scripts.LoadScripts().AsTask(); // asked for while the first load runs: joins it
+            Assert.True(Engine.RunUntil(() => load.IsCompleted && joined.IsCompleted, 5f));
             Assert.Same(load.Result, reloaded);
+            Assert.Same(load.Result, joined.Result);
             Assert.False(reloaded.ready);
             Assert.Equal(new[] { "Script (NoSuchScript) not found." }, reloaded.errors);
         }

@@ -68,13 +68,33 @@ namespace Cysharp.Threading.Tasks
     public readonly struct UniTask<T>
     {
         private readonly Task<T> _task;
+        // Set for an async method's task that was still running when returned: as UniTask, it may be awaited once.
+        private readonly StrongBox<bool> _awaited;
 
-        internal UniTask(Task<T> task) => _task = task;
+        internal UniTask(Task<T> task, bool awaitOnce = false)
+        {
+            _task = task;
+            _awaited = awaitOnce ? new StrongBox<bool>() : null;
+        }
 
         /// <summary>The underlying Task (a default UniTask&lt;T&gt; is a completed one holding default(T)).</summary>
         public Task<T> AsTask() => _task ?? Task.FromResult(default(T));
 
-        public Awaiter GetAwaiter() => new Awaiter(AsTask());
+        public Awaiter GetAwaiter()
+        {
+            if (_awaited != null)
+            {
+                if (_awaited.Value)
+                {
+                    throw new InvalidOperationException("Already awaited: a UniTask can be awaited once unless preserved.");
+                }
+                _awaited.Value = true;
+            }
+            return new Awaiter(AsTask());
+        }
+
+        /// <summary>A task that can be awaited any number of times.</summary>
+        public UniTask<T> Preserve() => new UniTask<T>(AsTask());
 
         public readonly struct Awaiter : INotifyCompletion
         {
@@ -130,7 +150,7 @@ namespace Cysharp.Threading.Tasks
 
         public static AsyncUniTaskMethodBuilder<T> Create() => new AsyncUniTaskMethodBuilder<T> { _builder = AsyncTaskMethodBuilder<T>.Create() };
 
-        public UniTask<T> Task => new UniTask<T>(_builder.Task);
+        public UniTask<T> Task => new UniTask<T>(_builder.Task, !_builder.Task.IsCompleted);
 
         public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => _builder.Start(ref stateMachine);
 

@@ -74,7 +74,7 @@ namespace VALVATOR.Scripting
             }
             
             _isLoadingScripts = true;
-            _ongoingLoadTask = InternalLoadScripts(defaultScriptId ?? ConfigManager.SelectedDefaultScriptId);
+            _ongoingLoadTask = InternalLoadScripts(defaultScriptId ?? ConfigManager.SelectedDefaultScriptId).Preserve();
             
             try
             {
