@@ -78,7 +78,15 @@ namespace Valvator.Example
                 tooltip = quickAccess.gameObject.Child<Tooltip>($"QuickAccessTooltip{i}")
             }).ToList());
             FlightDirector.Add<FdTargetHealthUi>();
-            FlightDirector.Add<FdTargetMotionUi>();
+            var motion = FlightDirector.Add<FdTargetMotionUi>();
+            // The motion toggles are members of the speed controls' toggle group, as the panel sets them.
+            var group = FlightDirector.Child<UnityEngine.UI.ToggleGroup>("SpeedControlsToggleGroup");
+            foreach (var toggle in new[] { "meanderToggle", "holdPositionToggle", "followToggle", "combatMotionToggle" })
+            {
+                var member = FlightDirector.Child<UnityEngine.UI.Toggle>(toggle);
+                member.group = group;
+                motion.Wire(toggle, member);
+            }
             FlightDirector.Add<FdTargetPlayerShipUi>();
         }
 

@@ -276,6 +276,11 @@ namespace Valvator.Tests
             Engine.Step(2);
             Assert.Equal(CharacterMotionStateEnum.HoldPosition, SpawnedObject.GetSpawnedObjectById(2).NpcMotionState.CurrentMotionState);
             Assert.True(F<Toggle>(ui, "holdPositionToggle").isOn);
+
+            // A go-to-point that all share has no toggle: the lit one goes off.
+            foreach (int id in new[] { 2, 3 }) Cue.CreateAndExecute("Character.SetMotionState", new { state = "GoToPoint", Point = new Vector3(0, 0, 500) }, id);
+            Engine.Step(2);
+            Assert.All(toggles, t => Assert.False(F<Toggle>(ui, t).isOn));
             Assert.Empty(log.Errors);
         }
 

@@ -210,7 +210,7 @@ namespace VALVATOR.FlightDirector.UI
 			}
 			else
 			{
-				speedControlsToggleGroup.allowSwitchOff = false;
+				speedControlsToggleGroup.allowSwitchOff = true;
 				CharacterMotionStateEnum? commonMotionState = GetCommonMotionState();
 				if (commonMotionState.HasValue)
 				{
@@ -219,6 +219,7 @@ namespace VALVATOR.FlightDirector.UI
 					followToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.Follow || commonMotionState.Value == CharacterMotionStateEnum.Protect;
 					combatMotionToggle.isOn = commonMotionState.Value == CharacterMotionStateEnum.AttackMotion;
 				}
+				speedControlsToggleGroup.allowSwitchOff = false;
 			}
 			
 			_pauseUiNotificationCueExecution = false;
