@@ -27,6 +27,7 @@ namespace VALVATOR.NPCs.Steering
             vehicle.MaxSpeed = warpSpeed;
             vehicle.MaxForce = warpSpeed;
             _warpTime = 0f;
+            _despawnRequested = false;
             UpdateSteeringForCurrentState();
         }
 
