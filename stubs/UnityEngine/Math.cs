@@ -418,6 +418,18 @@ namespace UnityEngine
 
         public static void InitState(int seed) => _random = new System.Random(seed);
 
+        /// <summary>The generator's state: setting a saved one goes on from where it was saved.</summary>
+        public struct State
+        {
+            internal System.Random Generator;
+        }
+
+        public static State state
+        {
+            get => new State { Generator = _random };
+            set => _random = value.Generator;
+        }
+
         public static float value => (float)_random.NextDouble();
 
         /// <summary>Float range, both ends included.</summary>

@@ -34,7 +34,8 @@ namespace VALVATOR.CoreTypes {
             subject = newSubject ?? string.Empty;
             body = newBody ?? string.Empty;
             
-            // Setting the seed here, so it's always the same value
+            // Setting the seed here, so it's always the same value; the shared generator's state is put back after
+            Random.State previousState = Random.state;
             if (string.IsNullOrEmpty(sender)) {
                 Random.InitState(messageId);
             }
@@ -44,6 +45,7 @@ namespace VALVATOR.CoreTypes {
 
             encryptionWavelength = Random.Range(MinSliderValue, MaxSliderValue);
             encryptionAmplitude = Random.Range(MinSliderValue, MaxSliderValue);
+            Random.state = previousState;
         }
 
         public MailMessage WithEncrypted(bool newEncrypted) => new(messageId, newEncrypted, sender, subject, body);

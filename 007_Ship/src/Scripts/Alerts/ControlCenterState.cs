@@ -320,6 +320,7 @@ namespace VALVATOR.Ship.Alerts
             }
 
             Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new TriggerCueOrCueCardByIdData { id = "SpecialProcedureCanceled" }, spawnedObject.Id);
+            _completionTween.Stop();
             ClearSpecialProcedure();
         }
 

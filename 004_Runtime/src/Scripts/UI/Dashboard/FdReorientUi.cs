@@ -38,7 +38,7 @@ namespace VALVATOR.FlightDirector.UI.Dashboard
             Cue.CreateAndExecute("Helm.Reorient", new VoidDataObject(), assignedShip.Id);
             reorientButton.interactable = false;
 
-            await UniTask.Delay((int)(duration * 1000));
+            await UniTask.Delay((int)(duration * 1000), cancellationToken: this.GetCancellationTokenOnDestroy());
 
             reorientButton.interactable = true;
         }

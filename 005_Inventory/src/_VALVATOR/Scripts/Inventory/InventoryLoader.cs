@@ -124,7 +124,11 @@ namespace VALVATOR.Inventory
                         continue;
                     }
                     
-                    items.Add(item.id, item);
+                    if (!items.TryAdd(item.id ?? string.Empty, item))
+                    {
+                        Debug.LogError(
+                            $"[InventoryLoader] Duplicate inventory item ID '{item.id}' in file: {filePath}.");
+                    }
                 }
                 
                 ValidateInventory();

@@ -43,7 +43,7 @@ namespace VALVATOR.Ship.Shared
         private void ReleaseSelectionIfOutOfRange()
         {
             var selectedObject = GetPrimarySelectedObject();
-            if (selectedObject == null || selectedObject.transform == null) { return; }
+            if (selectedObject == null || selectedObject.transform == null || AssignedShipSpawnedObject == null) { return; }
 
             if (!IsWithinSensorRange(selectedObject))
             {

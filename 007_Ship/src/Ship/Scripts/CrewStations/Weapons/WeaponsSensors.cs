@@ -47,7 +47,7 @@ namespace VALVATOR.Ship.CrewStations.Weapons
         private void ReleaseSelectionIfOutOfRange()
         {
             var primarySelectedObject = GetPrimarySelectedObject();
-            if (primarySelectedObject == null || primarySelectedObject.transform == null)
+            if (primarySelectedObject == null || primarySelectedObject.transform == null || AssignedShipSpawnedObject == null)
             {
                 return;
             }
