@@ -1,5 +1,6 @@
 // Stand-in for Cysharp UniTask's task types (UniTask, UniTask<T>, UniTaskVoid) and their async method
-// builders, built on Task: an await resumes on the main thread through the engine's main-thread queue.
+// builders, built on Task: an await resumes on the main thread through the engine's main-thread queue. An async method's
+// UniTask<T> that is still running when returned can be awaited once (Preserve() gives one that can be awaited again).
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
