@@ -418,7 +418,7 @@ namespace UnityEngine
 
         public static void InitState(int seed) => _random = new System.Random(seed);
 
-        /// <summary>The generator's state: setting a saved one goes on from where it was saved.</summary>
+        /// <summary>The generator in use: a state saved before InitState, once set back, goes on from where it was saved.</summary>
         public struct State
         {
             internal System.Random Generator;
