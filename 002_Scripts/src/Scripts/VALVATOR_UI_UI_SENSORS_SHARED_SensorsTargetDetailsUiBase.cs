@@ -119,7 +119,7 @@ namespace VALVATOR.UI.Shared
             if (selectedObject == null || selectedObject.CharacterState == null ||
                 selectedObject.CharacterState.IdentifiedBy == null)
             {
-                return false;
+                return selectedObject != null && selectedObject.Id == navigationSensors.AssignedShip.Id;
             }
 
             if (selectedObject.Id == navigationSensors.AssignedShip.Id) return true;
@@ -135,7 +135,7 @@ namespace VALVATOR.UI.Shared
             if (selectedObject == null || selectedObject.CharacterState == null ||
                 selectedObject.CharacterState.DeepScannedBy == null)
             {
-                return false;
+                return selectedObject != null && selectedObject.Id == navigationSensors.AssignedShip.Id;
             }
 
             if (selectedObject.Id == navigationSensors.AssignedShip.Id) return true;

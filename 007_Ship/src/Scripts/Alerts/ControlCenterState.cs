@@ -144,6 +144,7 @@ namespace VALVATOR.Ship.Alerts
         {
             spriteTransferer.OnTransferCompleted -= OnSpriteTransferCompleted;
             _pendingSpriteTypes.Clear();
+            _completionTween.Stop();
 
             Signals.Get<StartSpecialProcedureCommandSignal>().RemoveListener(CmdStartSpecialProcedure);
             Signals.Get<AssistSpecialProcedureCommandSignal>().RemoveListener(CmdAssistSpecialProcedure);

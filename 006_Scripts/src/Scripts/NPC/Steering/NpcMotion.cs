@@ -409,7 +409,7 @@ namespace VALVATOR.NPCs.Steering
             
             while (this != null && gameObject.activeInHierarchy)
             {
-                await UniTask.Delay(TimeSpan.FromSeconds(CheckAggroRangeInterval));
+                await UniTask.Delay(TimeSpan.FromSeconds(CheckAggroRangeInterval), cancellationToken: this.GetCancellationTokenOnDestroy());
 
                 if (!EligibleToAggro())
                 {

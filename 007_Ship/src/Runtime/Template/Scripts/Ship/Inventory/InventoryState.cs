@@ -273,7 +273,7 @@ namespace VALVATOR.Ship.Inventory
                 else
                 {
                     Debug.LogError($"[InventoryState] Failed to serialize inventory item: {slot.id}");
-                    inventoryJsonDataDictionary.Add(slot.id, "{}");
+                    inventoryJsonDataDictionary.Set(slot.id, "{}");
                 }
             });
         }
