@@ -116,13 +116,14 @@ namespace VALVATOR.UI.Shared
         /// </summary>
         protected bool IsIdentified(SpawnedObject selectedObject)
         {
+            if (selectedObject != null && selectedObject.Id == navigationSensors.AssignedShip.Id) return true;
+
             if (selectedObject == null || selectedObject.CharacterState == null ||
                 selectedObject.CharacterState.IdentifiedBy == null)
             {
-                return selectedObject != null && selectedObject.Id == navigationSensors.AssignedShip.Id;
+                return false;
             }
 
-            if (selectedObject.Id == navigationSensors.AssignedShip.Id) return true;
             return selectedObject.CharacterState.IdentifiedBy.Contains(navigationSensors.AssignedShip.Id);
         }
 
@@ -132,13 +133,14 @@ namespace VALVATOR.UI.Shared
         /// </summary>
         protected bool IsDeepScanned(SpawnedObject selectedObject)
         {
+            if (selectedObject != null && selectedObject.Id == navigationSensors.AssignedShip.Id) return true;
+
             if (selectedObject == null || selectedObject.CharacterState == null ||
                 selectedObject.CharacterState.DeepScannedBy == null)
             {
-                return selectedObject != null && selectedObject.Id == navigationSensors.AssignedShip.Id;
+                return false;
             }
 
-            if (selectedObject.Id == navigationSensors.AssignedShip.Id) return true;
             return selectedObject.CharacterState.DeepScannedBy.Contains(navigationSensors.AssignedShip.Id);
         }
     }
