@@ -140,7 +140,14 @@ namespace VALVATOR.Audio
         while (!token.IsCancellationRequested)
         {
             var songPath = songsInAlbum[_currentSongIndex];
-            await CrossFadeToSong(songPath, token);
+            if (!await CrossFadeToSong(songPath, token))
+            {
+                // A song that fails to load leaves the album, so the next one plays at once.
+                songsInAlbum.RemoveAt(_currentSongIndex);
+                if (songsInAlbum.Count == 0) break;
+                _currentSongIndex %= songsInAlbum.Count;
+                continue;
+            }
     
             // Determine which source is actually playing after the cross-fade
             var playingSource = _audioSourceAPlaying ? audioSourceA : audioSourceB;
@@ -159,7 +166,7 @@ namespace VALVATOR.Audio
         }
     }
 
-        private async UniTask CrossFadeToSong(string filePath, CancellationToken token)
+        private async UniTask<bool> CrossFadeToSong(string filePath, CancellationToken token)
         {
            // Use the cache instead of always hitting the disk
         if (!_audioClipCache.TryGet(filePath, out var clip))
@@ -177,7 +184,7 @@ namespace VALVATOR.Audio
             if (download.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError($"[Music] Failed to load audio: {filePath}");
-                return;
+                return false;
             }
 
             clip = DownloadHandlerAudioClip.GetContent(download);
@@ -207,6 +214,7 @@ namespace VALVATOR.Audio
         fadeOutSource.volume = 0f;
         fadeOutSource.Stop();
         _audioSourceAPlaying = !_audioSourceAPlaying;
+        return true;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace VALVATOR.NPCs
         private List<Vector3> waypoints;
 
         [ReadOnly, SyncVar, SerializeField]
-        private bool enginesOnline;
+        private bool enginesOnline = true;
 
         [ReadOnly, SyncVar, SerializeField]
         private bool beingTowed;

@@ -71,6 +71,7 @@ namespace VALVATOR.NPCs.Steering
             SetNormalizedTurnSpeed(_npcMotionState.NormalizedTurnSpeed);
             SetTowed(_npcMotionState.BeingTowed);
             SetRoot(_npcMotionState.Rooted);
+            SetEnginesOnline(_npcMotionState.EnginesOnline);
             if (warpIn)
             {
                 WarpIn(warpInPosition).Forget();
