@@ -270,27 +270,27 @@ namespace VALVATOR.Scripting
                     return;
                 }
                 
-                TExecutable prettyLib = null;
+                TExecutable executable = null;
                 if (typeof(TExecutable) == typeof(Cue))
                 {
-                    prettyLib = cueCache.TryGetValue(deserializedData.id, out var cue) ? cue as TExecutable : null;
+                    executable = cueCache.TryGetValue(deserializedData.id, out var cue) ? cue as TExecutable : null;
                 }
                 else if (typeof(TExecutable) == typeof(CueCard))
                 {
-                    prettyLib = cueCardCache.TryGetValue(deserializedData.id, out var cueCard) ? cueCard as TExecutable : null;
+                    executable = cueCardCache.TryGetValue(deserializedData.id, out var cueCard) ? cueCard as TExecutable : null;
                 }
                 else if (typeof(TExecutable) == typeof(Script))
                 {
-                    prettyLib = scriptCache.TryGetValue(deserializedData.id, out var script) ? script as TExecutable : null;
+                    executable = scriptCache.TryGetValue(deserializedData.id, out var script) ? script as TExecutable : null;
                 }
 
-                if (prettyLib == null)
+                if (executable == null)
                 {
                     Debug.LogError($"[{nameof(ScriptUtility)}] No executable with ID '{deserializedData.id}' found in {subdirectory}.");
                     return;
                 }
                 
-                switch (prettyLib)
+                switch (executable)
                 {
                     case Cue c: await c.Execute(targetObjectId); break;
                     case CueCard cc: await cc.Execute(targetObjectId); break;
@@ -347,7 +347,7 @@ namespace VALVATOR.Scripting
         
         /// <summary>
         /// A special cue: No target, no identifier, no definition file, not reusable.
-        /// Not executed in a pretty library start because it's always in a cue card.
+        /// Not an executable of its own because it's always in a cue card.
         /// Implemented in ScriptUtility for internal use.
         /// </summary>
         public async UniTask ExecuteWaitForSecondsCue(string data)
