@@ -185,7 +185,7 @@ namespace VALVATOR.UI.Shared
         /// </summary>
         protected virtual Vector2 CalculateTargetAnchoredPosition()
         {
-            return new Vector2(TargetSpawnedObject.transform.position.x, TargetSpawnedObject.transform.position.z) * 0.25f;
+            return new Vector2(TargetSpawnedObject.transform.position.x, TargetSpawnedObject.transform.position.z) * SensorsBase.SensorScale;
         }
 
         /// <summary>
@@ -212,8 +212,8 @@ namespace VALVATOR.UI.Shared
             // Delayed to enable CharacterState to init first.
             await UniTask.DelayFrame(1);
             
-            size = Mathf.Clamp(spawnedObject.CharacterState.Size, 1, 300);
-            var sizeDelta = Mathf.Lerp(25, 100, Mathf.InverseLerp(1, 300, size));
+            size = Mathf.Clamp(spawnedObject.CharacterState.Size, SensorScreenUiBase.MinCharacterSize, SensorScreenUiBase.MaxCharacterSize);
+            var sizeDelta = Mathf.Lerp(SensorScreenUiBase.MinBlipSizeDelta, SensorScreenUiBase.MaxBlipSizeDelta, Mathf.InverseLerp(SensorScreenUiBase.MinCharacterSize, SensorScreenUiBase.MaxCharacterSize, size));
             rectTransform.sizeDelta = Vector2.one * sizeDelta;
         }
         
