@@ -129,9 +129,9 @@ namespace VALVATOR.UI.Shared
             
             var normalizedPointInArea = Rect.PointToNormalized(sensorArea.rect, areaLocalMousePos);
             
-            var mouseInAreaRect = sensorArea.rect;
-            var areaWidth = mouseInAreaRect.width;
-            var areaHeight = mouseInAreaRect.height;
+            var areaRect = sensorArea.rect;
+            var areaWidth = areaRect.width;
+            var areaHeight = areaRect.height;
             
             var newPivot = Rect.PointToNormalized(contentContainer.rect, oldLocalMousePos);
 
@@ -260,7 +260,7 @@ namespace VALVATOR.UI.Shared
         /// </summary>
         /// <param name="worldPosition">World-space position to project.</param>
         /// <param name="scale">Pixels-per-world-unit scale applied to the final 2D position.</param>
-        public Vector2 ProjectWorldToAnchoredPosition(Vector3 worldPosition, float scale = 0.25f)
+        public Vector2 ProjectWorldToAnchoredPosition(Vector3 worldPosition, float scale = SensorsBase.SensorScale)
         {
             // 0 = top-down (use world Z), 90 = side view (use world Y)
             var angleRadians = viewAngleDegrees * Mathf.Deg2Rad;
