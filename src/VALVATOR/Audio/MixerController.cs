@@ -25,7 +25,7 @@ namespace VALVATOR.Audio
 
         private void SetVolume(int objectId, string parameterName, float volume)
         {
-            var valueToTween = (float) volume * 0.01f;
+            var valueToTween = volume * 0.01f;
             
             if (assignedShip.Id != objectId)
             {
