@@ -225,7 +225,7 @@ namespace VALVATOR.NPCs
             string initialState = motionConfig.initialState;
             if (initialState == null)
             {
-                Debug.LogError((object)"[NpcMotionState] Invalid initial state!", (UnityEngine.Object)this.gameObject);
+                Debug.LogError("[NpcMotionState] Invalid initial state!", this.gameObject);
                 return;
             }
 
@@ -293,7 +293,7 @@ namespace VALVATOR.NPCs
                 this.SetCanMove(result.value);
                 return;
             }
-            Debug.LogError((object)("[NpcMotionState] Failed to parse Character Set Can Move cue: " + data));
+            Debug.LogError("[NpcMotionState] Failed to parse Character Set Can Move cue: " + data);
         }
 
         [Server]
@@ -332,7 +332,7 @@ namespace VALVATOR.NPCs
                 this.SetNormalizedSpeed(result.value);
                 return;
             }
-            Debug.LogError((object)("[NpcMotionState] Failed to parse Character Set Normalized Speed cue: " + data));
+            Debug.LogError("[NpcMotionState] Failed to parse Character Set Normalized Speed cue: " + data);
         }
 
         private void OnNormalizedSpeedChanged(float oldValue, float newValue)
@@ -364,7 +364,7 @@ namespace VALVATOR.NPCs
                 this.SetNormalizedTurnSpeed(result.value);
                 return;
             }
-            Debug.LogError((object)("[NpcMotionState] Failed to parse Character Set Normalized TurnSpeed cue: " + data));
+            Debug.LogError("[NpcMotionState] Failed to parse Character Set Normalized TurnSpeed cue: " + data);
         }
 
         private void OnNormalizedTurnSpeedChanged(float oldValue, float newValue)
@@ -389,7 +389,7 @@ namespace VALVATOR.NPCs
                 CharacterMotionStateEnum newState;
                 if (!Enum.TryParse<CharacterMotionStateEnum>(cue.state, out newState))
                 {
-                    Debug.LogError((object)("[NpcMotionState] Failed to parse Character Set Motion State cue: " + data));
+                    Debug.LogError("[NpcMotionState] Failed to parse Character Set Motion State cue: " + data);
                     return;
                 }
 
@@ -425,7 +425,7 @@ namespace VALVATOR.NPCs
                 SetMotionState(newState);
                 return;
             }
-            Debug.LogError((object)("[NpcMotionState] Failed to parse Character Set Motion State cue: " + data));
+            Debug.LogError("[NpcMotionState] Failed to parse Character Set Motion State cue: " + data);
         }
 
         // Server, called when we need to change state arbitrarily. Shouldn't be used in a loop, as it triggers an event everytime.
@@ -461,7 +461,7 @@ namespace VALVATOR.NPCs
                 this.SetAggroRange(result.value);
                 return;
             }
-            Debug.LogError((object)("[NpcMotionState] Failed to parse Character Set Aggro Range cue: " + data));
+            Debug.LogError("[NpcMotionState] Failed to parse Character Set Aggro Range cue: " + data);
         }
 
         [Server]
@@ -472,10 +472,8 @@ namespace VALVATOR.NPCs
                 Debug.LogWarning("[Server] function 'System.Void VALVATOR.NPCs.NpcMotionState::SetAggroRange(System.Nullable`1<System.Single>)' called when server was not active");
                 return;
             }
-            var min = 0f;
-            var nullable = value;
-            float max = nullable.HasValue ? nullable.GetValueOrDefault() : 2000f;
-            aggroRange = Mathf.Max(min, max);
+            float range = value.HasValue ? value.GetValueOrDefault() : 2000f;
+            aggroRange = Mathf.Max(0f, range);
         }
 
         [Command(requiresAuthority = false)]
