@@ -106,12 +106,12 @@ namespace VALVATOR.NPCs
             
             if (JsonHelper.TryDeserializeObject(data, out MultipurposeFloatValueCue valueCue))
             {
-                Vector3 offset = transform.position + UnityEngine.Random.onUnitSphere * 100f;
+                Vector3 impactPoint = transform.position + UnityEngine.Random.onUnitSphere * 100f;
                 WeaponConfig weaponConfig = new();
                 weaponConfig.effectValue = valueCue.value;
                 WeaponStyle style = new();
                 Weapon weapon = new(weaponConfig, style);
-                spawnedObject.ApplyWeaponHit(null, offset, weapon, WeaponTarget.Primary);
+                spawnedObject.ApplyWeaponHit(null, impactPoint, weapon, WeaponTarget.Primary);
             }
             else
             {

@@ -41,9 +41,9 @@ namespace VALVATOR.NPCs
                 trigger.currentTriggerCount++;
             }
 
-            foreach (string cueCardName in trigger.cueCardIds)
+            foreach (string cueCardId in trigger.cueCardIds)
             {
-                Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new { id = cueCardName }, targetObjectId);
+                Cue.CreateAndExecute("Scripts.TriggerCueCardFromFile", new { id = cueCardId }, targetObjectId);
             }
         }
 

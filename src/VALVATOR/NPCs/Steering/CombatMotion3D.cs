@@ -40,7 +40,7 @@ namespace VALVATOR.NPCs.Steering
         {
             base.AttackTarget(newTarget);
             _target = newTarget;
-            GetNewUpdateInterval();
+            PickNewUpdateInterval();
             UpdateSteeringForCurrentState();
         }
 
@@ -51,7 +51,7 @@ namespace VALVATOR.NPCs.Steering
 
         private void Start()
         {
-            GetNewUpdateInterval();
+            PickNewUpdateInterval();
         }
 
         private void Update()
@@ -64,7 +64,7 @@ namespace VALVATOR.NPCs.Steering
             if (Time.time > _lastUpdateTime + _updateInterval)
             {
                 _lastUpdateTime = Time.time;
-                GetNewUpdateInterval();
+                PickNewUpdateInterval();
 
                 _targetPointCenter = _target.Position + GetTargetForward() * offsetFromTarget;
                 _targetPoint = _targetPointCenter + Random.insideUnitSphere * randomPointRadius;
@@ -78,7 +78,7 @@ namespace VALVATOR.NPCs.Steering
             return _target.transform.forward;
         }
 
-        private void GetNewUpdateInterval()
+        private void PickNewUpdateInterval()
         {
             _updateInterval = Random.Range(minUpdateInterval, maxUpdateInterval);
         }
