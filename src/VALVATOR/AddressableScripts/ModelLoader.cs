@@ -7,7 +7,7 @@ using VALVATOR.NPCs;
 
 namespace VALVATOR.AddressableScripts
 {
-    // Answers model requests with the model prefab of that name; no art ships with the project, so a model without
+    // Answers model requests with the model prefab of that name; a model without
     // a prefab is a blank placeholder object whose NpcAppearanceController has nothing to draw.
     public class ModelLoader : MonoBehaviour
     {

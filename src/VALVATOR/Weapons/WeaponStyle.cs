@@ -2,7 +2,7 @@ using System;
 
 namespace VALVATOR.Weapons
 {
-    // How a weapon looks when fired (no visuals in this project).
+    // How a weapon looks when fired.
     [Serializable]
     public class WeaponStyle
     {
