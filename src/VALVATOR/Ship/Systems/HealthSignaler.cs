@@ -5,7 +5,7 @@ namespace VALVATOR.Ship.Systems
 {
     public class HealthSignaler : SystemSignalerBase
     {
-        protected override float MaxValue => 100f;
+        protected override float MaxValue => SystemHealthController.MaxSystemHealth;
 
         protected override ASignal<int, string, float> TargetSignal =>
             Signals.Get<SystemHealthPercentChangedSignal>();
