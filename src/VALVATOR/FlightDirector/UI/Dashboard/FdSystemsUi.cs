@@ -6,14 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using EditorAttributes;
 using deVoid.Utils;
-using CharacterDamageAbsorptionEnabledChangedSignal = VALVATOR.CoreTypes.Messaging.CharacterDamageAbsorptionEnabledChangedSignal;
-using RepairSpeedChangedSignal = VALVATOR.CoreTypes.Messaging.RepairSpeedChangedSignal;
-using SystemHealthPercentChangedSignal = VALVATOR.CoreTypes.Messaging.SystemHealthPercentChangedSignal;
-using SystemPowerPercentChangedSignal = VALVATOR.CoreTypes.Messaging.SystemPowerPercentChangedSignal;
-using ReactorTemperatureChangedSignal = VALVATOR.CoreTypes.Messaging.ReactorTemperatureChangedSignal;
-using ReactorShowBlowoutWarningChangedSignal = VALVATOR.CoreTypes.Messaging.ReactorShowBlowoutWarningChangedSignal;
-using ReactorBlowoutWarningSecondsChangedSignal = VALVATOR.CoreTypes.Messaging.ReactorBlowoutWarningSecondsChangedSignal;
-using ReactorBlowoutNameChangedSignal = VALVATOR.CoreTypes.Messaging.ReactorBlowoutNameChangedSignal;
+using VALVATOR.CoreTypes.Messaging;
 using VALVATOR.CoreTypes;
 
 namespace VALVATOR.FlightDirector.UI.Dashboard
