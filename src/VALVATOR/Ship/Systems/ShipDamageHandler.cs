@@ -35,7 +35,7 @@ namespace VALVATOR.Ship.Systems
                 id = "ShipDamageSoundEffect"
             }, spawnedObject.Id);
 
-            float incomingDamage = details.config.effectValue * 1f * defenseState.DamageMultiplier;
+            float incomingDamage = details.config.effectValue * defenseState.DamageMultiplier;
             if (defenseState.DamageAbsorptionEnabled)
                 incomingDamage *= 0.25f;
             incomingDamage = ApplyShields(incomingDamage, impactPoint);
@@ -66,15 +66,15 @@ namespace VALVATOR.Ship.Systems
         {
             float finalDamage = incomingDamage;
 
-            float angleFromLeft = 0f;
             float angleFromRight = 0f;
+            float angleFromFront = 0f;
 
             Vector3 hitDirection = hitPoint - model.position;
             Vector3 front = model.forward;
             Vector3 right = model.right;
 
-            angleFromRight = Vector3.Angle(hitDirection, front);
-            angleFromLeft = Vector3.Angle(hitDirection, right);
+            angleFromFront = Vector3.Angle(hitDirection, front);
+            angleFromRight = Vector3.Angle(hitDirection, right);
 
             defenseState.OnImpact(hitDirection);
 
@@ -83,26 +83,26 @@ namespace VALVATOR.Ship.Systems
                 int shieldDamage = (int)(finalDamage * 0.1f);
                 systemHealthController.ModifySystemHealth(ShieldSystemId, -shieldDamage);
 
-                float newShieldDamage;
+                float absorbedDamage;
 
-                if (angleFromRight <= 60f)
+                if (angleFromFront <= 60f)
                 {
-                    newShieldDamage = 0.85f * shieldController.GetNormalizedFrontShields() * finalDamage;
+                    absorbedDamage = ShieldConstants.ShieldAbsorptionFactor * shieldController.GetNormalizedFrontShields() * finalDamage;
                 }
-                else if (angleFromRight >= 120f)
+                else if (angleFromFront >= 120f)
                 {
-                    newShieldDamage = 0.85f * shieldController.GetNormalizedBackShields() * finalDamage;
+                    absorbedDamage = ShieldConstants.ShieldAbsorptionFactor * shieldController.GetNormalizedBackShields() * finalDamage;
                 }
-                else if (angleFromLeft <= 90f)
+                else if (angleFromRight <= 90f)
                 {
-                    newShieldDamage = 0.85f * shieldController.GetNormalizedRightShields() * finalDamage;
+                    absorbedDamage = ShieldConstants.ShieldAbsorptionFactor * shieldController.GetNormalizedRightShields() * finalDamage;
                 }
                 else
                 {
-                    newShieldDamage = 0.85f * shieldController.GetNormalizedLeftShields() * finalDamage;
+                    absorbedDamage = ShieldConstants.ShieldAbsorptionFactor * shieldController.GetNormalizedLeftShields() * finalDamage;
                 }
 
-                finalDamage -= newShieldDamage;
+                finalDamage -= absorbedDamage;
             }
 
             return finalDamage;
