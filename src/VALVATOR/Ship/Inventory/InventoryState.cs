@@ -147,12 +147,12 @@ namespace VALVATOR.Ship.Inventory
                 return;
             }
 
-            if (powerController.GetPowerPercentForSystem(SystemId) < .25f)
+            if (powerController.GetPowerPercentForSystem(SystemId) < PowerController.SystemOfflinePercentThreshold)
             {
                 return;
             }
 
-            if (systemHealthController.GetHealthPercentForSystem(SystemId) < .25f)
+            if (systemHealthController.GetHealthPercentForSystem(SystemId) < SystemHealthController.SystemOfflinePercentThreshold)
             {
                 return;
             }
