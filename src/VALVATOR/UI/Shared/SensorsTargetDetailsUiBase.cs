@@ -18,7 +18,7 @@ namespace VALVATOR.UI.Shared
     /// </summary>
     public class SensorsTargetDetailsUiBase : MonoBehaviour
     {
-        [SerializeField] protected CrewSensorsSensorsBase navigationSensors;
+        [SerializeField] protected CrewSensorsBase navigationSensors;
         [SerializeField] protected GameObject targetInfoContainer;
         [SerializeField] protected GameObject noTargetContainer;
 

@@ -3,7 +3,7 @@ using VALVATOR.Ship.Shared;
 
 namespace VALVATOR.Ship.CrewStations.Navigation
 {
-    public class NavigationSensors : CrewSensorsSensorsBase
+    public class NavigationSensors : CrewSensorsBase
     {
 
     }

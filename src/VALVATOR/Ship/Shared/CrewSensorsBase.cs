@@ -7,7 +7,7 @@ using VALVATOR.NPCs.Spawning;
 
 namespace VALVATOR.Ship.Shared
 {
-    public class CrewSensorsSensorsBase : SensorsBase
+    public class CrewSensorsBase : SensorsBase
     {
         [Header("Child Class Settings")]
         [SerializeField]
@@ -59,9 +59,7 @@ namespace VALVATOR.Ship.Shared
             float sqrDistance = (other.transform.position - shipPosition).sqrMagnitude;
             float effectiveRange = CurrentSensorRange * other.CharacterState.Detectability;
             float rangeSqr = effectiveRange * effectiveRange;
-            bool result = sqrDistance <= rangeSqr;
-
-            return result;
+            return sqrDistance <= rangeSqr;
         }
 
         private void CurrentSensorRangeChanged(int targetObjectId, float value)
